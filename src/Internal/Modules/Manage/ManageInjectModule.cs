@@ -1,0 +1,23 @@
+using LansaVan.Core.External.Modules.Manage;
+using LansaVan.Core.External.Tools.Inject;
+using LansaVan.Core.External.Tools.Inject.Syntax;
+using LansaVan.Core.External.Tools.Queue;
+
+namespace LansaVan.Core.Internal.Modules.Manage
+{
+    internal class ManageInjectModule : InjectModule
+    {
+        #region InjectModule
+
+        /// <summary>
+        /// Binds one shared ManageModule that runs its debug setters and getters on the queue
+        /// registered under "MAIN_QUEUE_INJECT_KEY".
+        /// </summary>
+        public override void Load() =>
+            Bind<IManageModule>()
+                .To<ManageModule>(kernel => new ManageModule(
+                    kernel.Get<ITaskQueue>("MAIN_QUEUE_INJECT_KEY")))
+                .InSingletonScope();
+        #endregion
+    }
+}
