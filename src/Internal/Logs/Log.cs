@@ -21,8 +21,9 @@ namespace LansaVan.Core.Internal.Logs
             get => currentLogLevel;
             set
             {
-                // Develop can never be set through this property; such assignments are ignored.
-                if (value != ELogLevel.Develop)
+                // Unknown names no level, so it can never be set through this property; such
+                // assignments are ignored.
+                if (value != ELogLevel.Unknown)
                 {
                     currentLogLevel = value;
                 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using LansaVan.Core.Internal.Domain.Entities.ABTests;
-using LansaVan.Core.Internal.Storages.Entries.ABTests;
 
 namespace LansaVan.Core.Internal.Managers
 {

@@ -1,4 +1,5 @@
 using LansaVan.Core.External.Tools.Inject;
+using LansaVan.Core.External.Tools.Inject.Syntax;
 using LansaVan.Core.Internal.Networks.TransportClient;
 
 namespace LansaVan.Core.Internal.Networks

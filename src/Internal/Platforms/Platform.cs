@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using LansaVan.Core.External.Dependencies.Providers;
 using LansaVan.Core.External.Tools;
-using LansaVan.Core.Internal.Domain.Managers;
 
 namespace LansaVan.Core.Internal.Platforms
 {

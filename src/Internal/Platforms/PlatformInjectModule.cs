@@ -1,6 +1,6 @@
 using LansaVan.Core.External.Dependencies.Providers;
 using LansaVan.Core.External.Tools.Inject;
-using LansaVan.Core.Internal.Domain.Managers;
+using LansaVan.Core.External.Tools.Inject.Syntax;
 
 namespace LansaVan.Core.Internal.Platforms
 {

@@ -14,7 +14,7 @@ namespace LansaVan.Core.External.Modules.ABTests
             {
                 case ERemoteConfigSource.Empty: return "empty";
                 case ERemoteConfigSource.Remote: return "remote";
-                case ERemoteConfigSource.DefaultValues: return "defaults";
+                case ERemoteConfigSource.Defaults: return "defaults";
                 default: throw new IndexOutOfRangeException();
             }
         }

@@ -16,7 +16,7 @@ namespace LansaVan.Core.Internal.Backends.Content
 		private const string CONTENT_ENCRYPTED_TYPE_HEADER = "application/json";
 
 		private ICompressor compressor;
-		private IEncryptor encryptor;
+		private Encrypter encryptor;
 
 		private string contentType;
 		private byte[] data;

@@ -113,7 +113,7 @@ namespace LansaVan.Core.Internal.Backends.Json
 
             return new List<RequestHeader>
             {
-                new RequestHeader("DeviceId", deviceId),
+                new RequestHeader("DeviceId", deviceId, true),
                 new RequestHeader("X-Id-Encoding", "base64", false)
             };
         }
@@ -125,21 +125,21 @@ namespace LansaVan.Core.Internal.Backends.Json
         private List<RequestHeader> PutHeaders(Identifiers identifiers)
         {
             var headers = new List<RequestHeader>();
-            headers.Add(new RequestHeader("DeviceId", identifiers.DeviceId));
+            headers.Add(new RequestHeader("DeviceId", identifiers.DeviceId, true));
 
             if (!String.IsNullOrEmpty(identifiers.PreviousDeviceId))
             {
-                headers.Add(new RequestHeader("PreviousDeviceId", identifiers.PreviousDeviceId));
+                headers.Add(new RequestHeader("PreviousDeviceId", identifiers.PreviousDeviceId, true));
             }
 
             if (!String.IsNullOrEmpty(identifiers.CrossPlatformId))
             {
-                headers.Add(new RequestHeader("UserId", identifiers.CrossPlatformId));
+                headers.Add(new RequestHeader("UserId", identifiers.CrossPlatformId, true));
             }
 
             if (!String.IsNullOrEmpty(identifiers.PreviousCrossPlatformId))
             {
-                headers.Add(new RequestHeader("PreviousUserId", identifiers.PreviousCrossPlatformId));
+                headers.Add(new RequestHeader("PreviousUserId", identifiers.PreviousCrossPlatformId, true));
             }
 
             // The numeric ids are sent as decimal text, for example 12345 becomes "12345"; the

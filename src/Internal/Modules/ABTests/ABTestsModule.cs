@@ -480,7 +480,7 @@ namespace LansaVan.Core.Internal.Modules.ABTests
             if (abTestsTasksService.ConfigTask.IsTimeoutValid() || abTestsTasksService.ConfigTask.DelayInSeconds == 0)
             {
                 abTestsTasksService.ConfigTask.StopTask();
-                OnRemoteConfigReceive?.Invoke(isEmpty ? ERemoteConfigReceiveResult.SuccessEmpty : ERemoteConfigReceiveResult.Success);
+                OnRemoteConfigReceive?.Invoke(isEmpty ? ERemoteConfigReceiveResult.Empty : ERemoteConfigReceiveResult.Success);
             }
         }
 

@@ -42,7 +42,7 @@ namespace LansaVan.Core.Internal.Modules.AntiCheat
             // Null or empty receipts are rejected before any queue or network work.
             if(string.IsNullOrEmpty(receipt))
             {
-                return new VerifyResponse(EReceiptStatus.Invalid);
+                return new VerifyResponse(EReceiptStatus.Invalid, null);
             }
 
             string appKey = null;
@@ -67,14 +67,14 @@ namespace LansaVan.Core.Internal.Modules.AntiCheat
             if (!gotDataFromTheQueue)
             {
                 Log.Error(this, ValidationLogs.SdkIsNotInitializedYet(nameof(VerifyReceipt)));
-                return new VerifyResponse(EReceiptStatus.InternalError);
+                return new VerifyResponse(EReceiptStatus.InternalError, null);
             }
 
             // Identifiers can be active yet empty; the backend request needs both, so this is also
             // an InternalError.
             if( string.IsNullOrEmpty(appKey) || string.IsNullOrEmpty(deviceId))
             {
-                return new VerifyResponse(EReceiptStatus.InternalError);
+                return new VerifyResponse(EReceiptStatus.InternalError, null);
             }
 
             string certificateId = null;
@@ -93,7 +93,7 @@ namespace LansaVan.Core.Internal.Modules.AntiCheat
 
             if (string.IsNullOrEmpty(certificateId))
             {
-                return new VerifyResponse(EReceiptStatus.Invalid);
+                return new VerifyResponse(EReceiptStatus.Invalid, null);
             }
 
             var certificateResponse = await backend.RequestCertificate(certificateId)
@@ -102,7 +102,7 @@ namespace LansaVan.Core.Internal.Modules.AntiCheat
             // A failed certificate lookup is treated as a bad receipt, not a server error.
             if (certificateResponse is FailureCertificateResponse)
             {
-                return new VerifyResponse(EReceiptStatus.Invalid);
+                return new VerifyResponse(EReceiptStatus.Invalid, null);
             }
 
             if (certificateResponse is SuccessCertificateResponse successCertificateResponse)
@@ -124,13 +124,13 @@ namespace LansaVan.Core.Internal.Modules.AntiCheat
                     // Unknown validation statuses fall back to ServerError.
                     switch (successReceiptValidationResponse.Status)
                     {
-                        case EValidationStatus.Valid:
+                        case (int)EReceiptStatus.Valid:
                             status = EReceiptStatus.Valid;
                             break;
-                        case EValidationStatus.Invalid:
+                        case (int)EReceiptStatus.Invalid:
                             status = EReceiptStatus.Invalid;
                             break;
-                        case EValidationStatus.ServerError:
+                        case (int)EReceiptStatus.ServerError:
                             status = EReceiptStatus.ServerError;
                             break;
                         default:
@@ -142,12 +142,12 @@ namespace LansaVan.Core.Internal.Modules.AntiCheat
                 else
                 {
                     // Any non-success validation response is reported as ServerError.
-                    return new VerifyResponse(EReceiptStatus.ServerError);
+                    return new VerifyResponse(EReceiptStatus.ServerError, null);
                 }
             }
 
             // Reached only when the certificate response is neither failure nor success type.
-            return new VerifyResponse(EReceiptStatus.InternalError);
+            return new VerifyResponse(EReceiptStatus.InternalError, null);
         }
     }
 }

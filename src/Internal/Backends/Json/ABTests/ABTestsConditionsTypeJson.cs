@@ -4,12 +4,13 @@ using LansaVan.Core.Internal.Domain.Entities.ABTests;
 namespace LansaVan.Core.Internal.Backends.Json.ABTests
 {
     /// <summary>
-    /// Wire values 1 and 2; any other number read into this enum makes ToEntity throw.
+    /// Mirrors ABTestsConditionTypes numerically: Backend is an audience condition, Local an
+    /// event condition. Any other number read into this enum makes ToEntity throw.
     /// </summary>
     internal enum ABTestsConditionsTypeJson
     {
-        Backend = 1,
-        Local = 2,
+        Backend = 0,
+        Local = 1,
     }
 
     internal static class ABTestsConditionsTypeJsonExtension

@@ -93,7 +93,7 @@ namespace LansaVan.Core.Internal.Backends.Json.ABTests
                 ABTestsExperimentConditionsKeys key;
                 // A property name that parses as a comparison key is a leaf. Any other name is
                 // treated as a nested path segment.
-                if (keyValue.Name.TryParse(out key))
+                if (ABTestsExperimentConditionsKeysExtension.TryParse(keyValue.Name, out key))
                 {
                     object primitive;
                     if (keyValue.Value.TryGetBoxedPrimitiveValue(out primitive))
@@ -153,7 +153,7 @@ namespace LansaVan.Core.Internal.Backends.Json.ABTests
             var comparisonJson = new ABTestsComparisonJson { Key = key, Value = value };
             // The condition counts as an audience condition when eventCode parses as an audience
             // key, and as an event condition otherwise.
-            var conditionsType = ABTestsExperimentAudienceKeysExtension.TryParse(eventCode, out var audience) ? ABTestsConditionsTypeJson.AudienceCondition : ABTestsConditionsTypeJson.EventCondition;
+            var conditionsType = ABTestsExperimentAudienceKeysExtension.TryParse(eventCode, out var audience) ? ABTestsConditionsTypeJson.Backend : ABTestsConditionsTypeJson.Local;
             return new ABTestsExperimentConditionJson {EventCode = eventCode, ConditionsType = conditionsType, Comparison = comparisonJson, IsChecked = false, SearchPath = new string[0]};
         }
     }

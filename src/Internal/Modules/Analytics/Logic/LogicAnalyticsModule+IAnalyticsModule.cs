@@ -986,7 +986,7 @@ namespace LansaVan.Core.Internal.Modules.Analytics.Logic
                 }
                 else
                 {
-                    eventEntity = new LevelUpEventEntity(level, sessionId, balance, inProgress: inProgress);
+                    eventEntity = new LevelUpEventEntity(level, sessionId, balance, null, null, null, inProgress);
                 }
 
                 levelResourceService.ClearResources();
