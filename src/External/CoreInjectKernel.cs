@@ -15,6 +15,7 @@ using LansaVan.Core.Internal.Platforms;
 using LansaVan.Core.Internal.Restrictions;
 using LansaVan.Core.Internal.Services;
 using LansaVan.Core.Internal.Storages;
+using LansaVan.Core.Platform;
 using IInjectKernel = LansaVan.Core.External.Tools.Inject.IInjectKernel;
 
 namespace LansaVan.Core.External
@@ -44,7 +45,8 @@ namespace LansaVan.Core.External
                 new BackendsInjectModule(),               // core - BackendsModule
                 new ContentInjectModule(),                // core - ContentModule
                 new MigrationsInjectModule(),             // core - MigrationsModule
-                new RestrictionsInjectModule()            // core - RestrictionsModule
+                new RestrictionsInjectModule(),           // core - RestrictionsModule
+                new PlatformDependenciesInjectModule()    // platform - this machine's storage, providers, transport and migration reader
             );
         }
 

@@ -1,0 +1,56 @@
+using System;
+using System.Threading.Tasks;
+using LansaVan.Core.External;
+using LansaVan.Core.External.Modules.Logging;
+using LansaVan.Core.External.Tools.Inject.Syntax;
+using LansaVan.Core.External.Tools.Queue;
+using Xunit;
+
+namespace LansaVan.Core.Tests
+{
+    /// <summary>
+    /// A test that runs the core against the stand-in with an app key of its own, and
+    /// deinitializes it at the end.
+    /// </summary>
+    public abstract class CoreTest : IAsyncLifetime
+    {
+        protected readonly string AppKey = "test-" + Guid.NewGuid().ToString("N");
+
+        public Task InitializeAsync()
+        {
+            CoreModulesMediator.Manage.SetTestProxyUrl(StandIn.Backend.Url);
+            return Task.CompletedTask;
+        }
+
+        public Task DisposeAsync()
+        {
+            return Deinitialize();
+        }
+
+        protected Task Initialize(string userId = null, int? level = 1, bool? tracking = true)
+        {
+            return CoreModulesMediator.Analytics.Initialize(AppKey, ELogLevel.Debug, level, userId, "1.2.3", tracking);
+        }
+
+        /// <summary>
+        /// Deinitialize returns before its work is done: this waits until the main queue that it
+        /// releases answers at once.
+        /// </summary>
+        protected static async Task Deinitialize()
+        {
+            var queue = CoreInjectKernel.Kernel.Get<ITaskQueue>(CoreInjectIdentifiers.MAIN_QUEUE_INJECT_KEY);
+            await Task.Run(CoreModulesMediator.Deinitialize);
+            while (true)
+            {
+                var probe = queue.EnqueueWithCallback(() => true);
+                if (await Task.WhenAny(probe, Task.Delay(50)) == probe && !probe.Result)
+                {
+                    break;
+                }
+            }
+
+            await Task.Delay(100);
+            CoreModulesMediator.Manage.SetTestProxyUrl(StandIn.Backend.Url);
+        }
+    }
+}
