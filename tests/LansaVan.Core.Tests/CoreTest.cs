@@ -27,9 +27,9 @@ namespace LansaVan.Core.Tests
             return Deinitialize();
         }
 
-        protected Task Initialize(string userId = null, int? level = 1, bool? tracking = true)
+        protected Task Initialize(string userId = null, int? level = 1, string version = "1.2.3")
         {
-            return CoreModulesMediator.Analytics.Initialize(AppKey, ELogLevel.Debug, level, userId, "1.2.3", tracking);
+            return CoreModulesMediator.Analytics.Initialize(AppKey, ELogLevel.Debug, level, userId, version, true);
         }
 
         /// <summary>

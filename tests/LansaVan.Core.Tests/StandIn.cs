@@ -25,6 +25,34 @@ namespace LansaVan.Core.Tests
         public static BackendStandIn Backend => Shared.Value;
 
         /// <summary>
+        /// Sets keys of the config that the stand-in answers, until the result is disposed.
+        /// </summary>
+        public static IDisposable UseConfig(JObject changes)
+        {
+            var path = Path.Combine(AppContext.BaseDirectory, "config.json");
+            var original = File.ReadAllText(path);
+            var config = JObject.Parse(original);
+            config.Merge(changes);
+            File.WriteAllText(path, config.ToString());
+            return new Restore(() => File.WriteAllText(path, original));
+        }
+
+        private sealed class Restore : IDisposable
+        {
+            private readonly Action action;
+
+            public Restore(Action action)
+            {
+                this.action = action;
+            }
+
+            public void Dispose()
+            {
+                action();
+            }
+        }
+
+        /// <summary>
         /// Every request received for this app key, oldest first.
         /// </summary>
         public static List<JObject> Requests(string appKey, string path = null)
