@@ -29,11 +29,24 @@ namespace LansaVan.Core.Tests
         /// </summary>
         public static IDisposable UseConfig(JObject changes)
         {
-            var path = Path.Combine(AppContext.BaseDirectory, "config.json");
+            return UseData("config.json", changes);
+        }
+
+        /// <summary>
+        /// Answers these experiments on v2/remoteconfig/experiments, until the result is disposed.
+        /// </summary>
+        public static IDisposable UseExperiments(params JObject[] experiments)
+        {
+            return UseData("experiments.json", new JObject { { "version", 7 }, { "experiments", new JArray(experiments) } });
+        }
+
+        private static IDisposable UseData(string fileName, JObject changes)
+        {
+            var path = Path.Combine(AppContext.BaseDirectory, fileName);
             var original = File.ReadAllText(path);
-            var config = JObject.Parse(original);
-            config.Merge(changes);
-            File.WriteAllText(path, config.ToString());
+            var data = JObject.Parse(original);
+            data.Merge(changes, new JsonMergeSettings { MergeArrayHandling = MergeArrayHandling.Replace });
+            File.WriteAllText(path, data.ToString());
             return new Restore(() => File.WriteAllText(path, original));
         }
 

@@ -541,7 +541,7 @@ namespace LansaVan.Core.Internal.Modules.ABTests
 
         private async Task ConfigService_OnConfigUpdate(ABTestsRemoteConfigJson json)
         {
-            // An empty or null config is reported as SuccessEmpty. The notification comes before
+            // An empty or null config is reported as Empty. The notification comes before
             // the timeout is stopped, since it uses whether the timeout is still valid.
             ConfigReceivedNotification(json?.Experiments == null || !json.Experiments.Any());
             abTestsTasksService.ConfigTask.StopTask();
