@@ -1,8 +1,5 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using LansaVan.Core.External;
 using LansaVan.Core.External.Modules.ABTests;
@@ -46,15 +43,6 @@ namespace LansaVan.Core.Tests
         {
             return StandIn.Requests(AppKey, "v2/remoteconfig/offer")
                 .Select(x => x["body"]["suitableExperiments"].Values<long>().ToArray()).ToList();
-        }
-
-        private static string DeadUrl()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}";
-            probe.Stop();
-            return url;
         }
 
         [Fact]
@@ -162,7 +150,7 @@ namespace LansaVan.Core.Tests
             ABTests.RemoteConfigWaiting = 0.5;
             ABTests.GroupDefinitionWaiting = 0.5;
             PrepareABTests();
-            CoreModulesMediator.Manage.SetTestProxyUrl(DeadUrl());
+            CoreModulesMediator.Manage.SetTestProxyUrl(StandIn.DeadUrl());
             await Initialize();
 
             await StandIn.WaitFor(() => calls.ToList(), x => x.Contains("receive Failure"));
@@ -180,7 +168,7 @@ namespace LansaVan.Core.Tests
                 await StandIn.WaitFor(() => StandIn.Requests(AppKey, "v2/remoteconfig/experiments"), x => x.Count > 0);
                 await Task.Delay(500);
 
-                CoreModulesMediator.Manage.SetTestProxyUrl(DeadUrl());
+                CoreModulesMediator.Manage.SetTestProxyUrl(StandIn.DeadUrl());
                 await CoreModulesMediator.Analytics.CustomEvent("late", new Dictionary<string, object>());
             }
 

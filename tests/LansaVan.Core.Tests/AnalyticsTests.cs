@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using LansaVan.Core.External;
 using LansaVan.Core.External.Modules.Analytics;
@@ -139,10 +137,7 @@ namespace LansaVan.Core.Tests
         {
             await Initialize();
             await StandIn.WaitFor(() => StandIn.Requests(AppKey, "v2/analytics/config"), x => x.Count > 0);
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            CoreModulesMediator.Manage.SetTestProxyUrl($"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}");
-            probe.Stop();
+            CoreModulesMediator.Manage.SetTestProxyUrl(StandIn.DeadUrl());
 
             await Analytics.CustomEvent("kept", new Dictionary<string, object>());
             await Analytics.SendBufferedEvents();

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using LansaVan.Backend.Stub;
 using Newtonsoft.Json.Linq;
@@ -23,6 +25,18 @@ namespace LansaVan.Core.Tests
         });
 
         public static BackendStandIn Backend => Shared.Value;
+
+        /// <summary>
+        /// A root URL on this machine where nothing listens: the backend is down.
+        /// </summary>
+        public static string DeadUrl()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}";
+            probe.Stop();
+            return url;
+        }
 
         /// <summary>
         /// Sets keys of the config that the stand-in answers, until the result is disposed.
