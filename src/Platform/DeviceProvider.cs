@@ -16,14 +16,11 @@ namespace LansaVan.Core.Platform
         private const string VENDOR_FILE = "/sys/class/dmi/id/sys_vendor";
         private const string PRODUCT_FILE = "/sys/class/dmi/id/product_name";
 
-        private bool isCoppaControlEnabled;
-
         /// <summary>
-        /// From now on no identifier is given.
+        /// From now on no identifier is given: this machine gives none at any time.
         /// </summary>
         public void CoppaControlEnable()
         {
-            isCoppaControlEnabled = true;
         }
 
         public string GetSystemLanguage()
