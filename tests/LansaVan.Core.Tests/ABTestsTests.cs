@@ -79,8 +79,7 @@ namespace LansaVan.Core.Tests
             {
                 PrepareABTests();
                 await Initialize();
-                await StandIn.WaitFor(() => StandIn.Requests(AppKey, "v2/remoteconfig/experiments"), x => x.Count > 0);
-                await Task.Delay(500);
+                await Answered("v2/remoteconfig/experiments");
                 Assert.Empty(Offers());
 
                 await CoreModulesMediator.Analytics.CustomEvent("boss", new Dictionary<string, object>());
@@ -108,8 +107,7 @@ namespace LansaVan.Core.Tests
             {
                 PrepareABTests();
                 await Initialize();
-                await StandIn.WaitFor(() => StandIn.Requests(AppKey, "v2/remoteconfig/experiments"), x => x.Count > 0);
-                await Task.Delay(500);
+                await Answered("v2/remoteconfig/experiments");
 
                 await CoreModulesMediator.Analytics.CustomEvent("score", new Dictionary<string, object>
                 {
@@ -165,8 +163,7 @@ namespace LansaVan.Core.Tests
                 ABTests.GroupDefinitionWaiting = 0.5;
                 PrepareABTests();
                 await Initialize();
-                await StandIn.WaitFor(() => StandIn.Requests(AppKey, "v2/remoteconfig/experiments"), x => x.Count > 0);
-                await Task.Delay(500);
+                await Answered("v2/remoteconfig/experiments");
 
                 CoreModulesMediator.Manage.SetTestProxyUrl(StandIn.DeadUrl());
                 await CoreModulesMediator.Analytics.CustomEvent("late", new Dictionary<string, object>());

@@ -91,7 +91,7 @@ namespace LansaVan.Core.Tests
             using (StandIn.UseConfig(new JObject { { "sessionTimeout", 1000 } }))
             {
                 await Initialize();
-                await StandIn.WaitFor(() => StandIn.Requests(AppKey, "v2/analytics/config"), x => x.Count > 0);
+                await Answered("v2/analytics/config");
                 await Task.Delay(1100);
 
                 await Analytics.StopActivity();
@@ -113,8 +113,7 @@ namespace LansaVan.Core.Tests
             using (StandIn.UseConfig(new JObject { { "countForRequest", 3 }, { "timeForRequest", 1500 } }))
             {
                 await Initialize();
-                await StandIn.WaitFor(() => StandIn.Requests(AppKey, "v2/analytics/config"), x => x.Count > 0);
-                await Task.Delay(300);
+                await Answered("v2/analytics/config");
                 var reports = StandIn.Requests(AppKey, "v2/analytics/report").Count;
 
                 for (var i = 0; i < 3; i++)
@@ -136,7 +135,7 @@ namespace LansaVan.Core.Tests
         public async Task AFailedSendKeepsThePackageForTheNextTry()
         {
             await Initialize();
-            await StandIn.WaitFor(() => StandIn.Requests(AppKey, "v2/analytics/config"), x => x.Count > 0);
+            await Answered("v2/analytics/config");
             CoreModulesMediator.Manage.SetTestProxyUrl(StandIn.DeadUrl());
 
             await Analytics.CustomEvent("kept", new Dictionary<string, object>());

@@ -33,6 +33,16 @@ namespace LansaVan.Core.Tests
         }
 
         /// <summary>
+        /// Waits until the stand-in has answered this request, and the core has had time to take
+        /// in the answer.
+        /// </summary>
+        protected async Task Answered(string path)
+        {
+            await StandIn.WaitFor(() => StandIn.Requests(AppKey, path), x => x.Count > 0);
+            await Task.Delay(300);
+        }
+
+        /// <summary>
         /// Deinitialize returns before its work is done: this waits until the main queue that it
         /// releases answers at once.
         /// </summary>

@@ -80,8 +80,7 @@ namespace LansaVan.Core.Tests
             using (StandIn.UseConfig(new JObject { { "currencyAggregationTimeout", 1000 } }))
             {
                 await Initialize();
-                await StandIn.WaitFor(() => StandIn.Requests(AppKey, "v2/analytics/config"), x => x.Count > 0);
-                await Task.Delay(300);
+                await Answered("v2/analytics/config");
 
                 await Analytics.CurrencyAccrual(EAccrualType.Earned, "quest", "gold", 75);
                 await Analytics.CurrencyAccrual(EAccrualType.Earned, "quest", "gold", 25);
@@ -214,8 +213,7 @@ namespace LansaVan.Core.Tests
             using (StandIn.UseConfig(new JObject { { "numberOfCurrencies", 2 } }))
             {
                 await Initialize();
-                await StandIn.WaitFor(() => StandIn.Requests(AppKey, "v2/analytics/config"), x => x.Count > 0);
-                await Task.Delay(300);
+                await Answered("v2/analytics/config");
 
                 await Analytics.CustomEvent(new string('n', 100), new Dictionary<string, object> { { "v", new string('v', 300) } });
                 await Analytics.CurrentBalance(new Dictionary<string, long> { { "gold", 1 }, { "gems", 2 }, { "wood", 3 } });

@@ -88,8 +88,7 @@ namespace LansaVan.Core.Tests
             using (StandIn.UseConfig(new JObject { { "userCardKeyCount", 2 } }))
             {
                 await Initialize();
-                await StandIn.WaitFor(() => StandIn.Requests(AppKey, "v2/analytics/config"), x => x.Count > 0);
-                await Task.Delay(300);
+                await Answered("v2/analytics/config");
                 Log.LogMessageEventHandler = (level, sender, message) => errors.Add(message);
                 try
                 {
