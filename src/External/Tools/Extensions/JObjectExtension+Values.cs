@@ -29,7 +29,7 @@ namespace LansaVan.Core.External.Tools.Extensions
             value = default(T);
 
             JToken token;
-            if (json == null || !json.TryGetValue(key, out token) || token == null || token.Type == JTokenType.Null)
+            if (!json.TryGetValue(key, out token) || token == null || token.Type == JTokenType.Null)
             {
                 return false;
             }
