@@ -108,27 +108,26 @@ namespace LansaVan.Core.Tests
         }
 
         [Fact]
-        public async Task StoredEventsAreSentWhenTheCountIsReachedAndWhenTheTimerFires()
+        public async Task StoredEventsAreSentWhenTheTimerFiresAndWhenTheCountIsReached()
         {
             using (StandIn.UseConfig(new JObject { { "countForRequest", 3 }, { "timeForRequest", 1500 } }))
             {
                 await Initialize();
                 await Answered("v2/analytics/config");
-                var reports = StandIn.Requests(AppKey, "v2/analytics/report").Count;
+
+                await Analytics.CustomEvent("timed", new Dictionary<string, object>());
+                await StandIn.WaitFor(() => StandIn.Events(AppKey, "ce"), x => x.Count == 1);
 
                 for (var i = 0; i < 3; i++)
                 {
                     await Analytics.CustomEvent("counted", new Dictionary<string, object> { { "i", (long)i } });
                 }
 
-                var counted = await StandIn.WaitFor(() => StandIn.Events(AppKey, "ce"), x => x.Count == 3);
-                Assert.Equal(3, counted.Count);
-                Assert.Equal(reports + 1, StandIn.Requests(AppKey, "v2/analytics/report").Count);
-
-                await Analytics.CustomEvent("timed", new Dictionary<string, object>());
-                var timed = await StandIn.WaitFor(() => StandIn.Events(AppKey, "ce"), x => x.Count == 4);
-                Assert.Equal("timed", (string)timed.Last()["name"]);
+                await StandIn.WaitFor(() => StandIn.Events(AppKey, "ce"), x => x.Count == 4);
             }
+
+            var last = StandIn.Requests(AppKey, "v2/analytics/report").Last()["body"]["reports"][0]["packages"][0]["events"];
+            Assert.Equal(new[] { 0L, 1L, 2L }, last.Select(x => (long)x["parameters"]["i"]));
         }
 
         [Fact]
