@@ -1,4 +1,3 @@
-using System;
 using LansaVan.Core.External.Dependencies.Database;
 using LansaVan.Core.External.Dependencies.Providers;
 using LansaVan.Core.External.Dependencies.Settings;
@@ -14,12 +13,6 @@ namespace LansaVan.Core.Platform
     /// </summary>
     internal sealed class PlatformDependenciesInjectModule : InjectModule
     {
-        /// <summary>
-        /// Makes the transport each time the kernel builds it anew; a test may hand the core a
-        /// transport of its own here.
-        /// </summary>
-        internal static Func<IHttpTransportClient> CreateHttpTransportClient = () => new HttpTransportClient();
-
         public override void Load()
         {
             Bind<IStorageSettings>().To<StorageSettings>(kernel => new StorageSettings()).InSingletonScope();
@@ -30,7 +23,7 @@ namespace LansaVan.Core.Platform
             Bind<IDisplayProvider>().To<DisplayProvider>(kernel => new DisplayProvider()).InSingletonScope();
             Bind<ILifecycleProvider>().To<LifecycleProvider>(kernel => new LifecycleProvider()).InSingletonScope();
 
-            Bind<IHttpTransportClient>().To(kernel => CreateHttpTransportClient()).InSingletonScope();
+            Bind<IHttpTransportClient>().To<HttpTransportClient>(kernel => new HttpTransportClient()).InSingletonScope();
 
             Bind<ISdkMigrationReader>().To<SdkMigrationReader>(
                 kernel => new SdkMigrationReader(kernel.Get<IStorageSettings>())).InSingletonScope();

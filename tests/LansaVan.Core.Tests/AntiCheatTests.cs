@@ -3,9 +3,6 @@ using System.Threading.Tasks;
 using LansaVan.Backend.Stub;
 using LansaVan.Core.External;
 using LansaVan.Core.External.Modules.AntiCheat;
-using LansaVan.Core.Internal.Networks;
-using LansaVan.Core.Internal.Networks.TransportClient;
-using LansaVan.Core.Platform;
 using Xunit;
 
 namespace LansaVan.Core.Tests
@@ -18,39 +15,8 @@ namespace LansaVan.Core.Tests
     {
         private const string Receipt = "<Receipt Version=\"1.0\" CertificateId=\"CERT-42\"><ProductReceipt ProductId=\"gems\" /></Receipt>";
 
-        /// <summary>
-        /// Sends the certificate request, whose host these machines can't reach, to the stand-in;
-        /// every other request goes out as usual.
-        /// </summary>
-        private sealed class CertificateToStandIn : IHttpTransportClient
-        {
-            private readonly HttpTransportClient transport = new HttpTransportClient();
-
-            public Task<Response> SendAsync(HttpRequest request)
-            {
-                if (request.RequestUri.AbsolutePath == "/fwlink")
-                {
-                    var redirected = new HttpRequest(request.Method, new Uri(StandIn.Backend.Url + request.RequestUri.PathAndQuery));
-                    return transport.SendAsync(redirected);
-                }
-
-                return transport.SendAsync(request);
-            }
-
-            public void Dispose()
-            {
-                transport.Dispose();
-            }
-        }
-
-        public AntiCheatTests()
-        {
-            PlatformDependenciesInjectModule.CreateHttpTransportClient = () => new CertificateToStandIn();
-        }
-
         public void Dispose()
         {
-            PlatformDependenciesInjectModule.CreateHttpTransportClient = () => new HttpTransportClient();
             StandIn.Backend.SetPaymentAnswer(BackendStandIn.PaymentInvalid, "not valid");
         }
 
@@ -86,8 +52,11 @@ namespace LansaVan.Core.Tests
             Assert.Equal(EReceiptStatus.Invalid, (await Verify("not xml")).ReceiptStatus);
             Assert.Equal(EReceiptStatus.Invalid, (await Verify("<Receipt Version=\"1.0\" />")).ReceiptStatus);
 
-            CoreModulesMediator.Manage.SetTestProxyUrl(StandIn.DeadUrl());
+            StandIn.Backend.SetPaymentAnswer(7, "unknown");
             Assert.Equal(EReceiptStatus.ServerError, (await Verify(Receipt)).ReceiptStatus);
+
+            CoreModulesMediator.Manage.SetTestProxyUrl(StandIn.DeadUrl());
+            Assert.Equal(EReceiptStatus.Invalid, (await Verify(Receipt)).ReceiptStatus);
         }
     }
 }

@@ -131,13 +131,14 @@ namespace LansaVan.Core.Internal.Backends
         }
 
         /// <summary>
-        /// This is a GET to a fixed external host, so the debug root and segment never apply here.
+        /// This is a GET to a fixed external host, or to the debug root when one is set; the debug
+        /// segment never applies here.
         /// </summary>
         public async Task<Certificate.BaseCertificateResponse> RequestCertificate(string certificateId)
         {
             Ensure.ArgumentNotNullOrEmpty(certificateId, nameof(certificateId));
 
-            var requestBuilder = network.Get("https://go.microsoft.com");
+            var requestBuilder = network.Get(string.IsNullOrEmpty(Api.DebugUrlRoot) ? "https://go.microsoft.com" : Api.DebugUrlRoot);
             requestBuilder.AppendPathSegment("fwlink");
             requestBuilder.SetQueryParameter("LinkId", "246509");
             requestBuilder.SetQueryParameter("cid", certificateId);
