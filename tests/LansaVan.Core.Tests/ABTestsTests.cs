@@ -1,8 +1,12 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using LansaVan.Core.External;
 using LansaVan.Core.External.Modules.ABTests;
+using LansaVan.Core.External.Tools.Inject.Syntax;
+using LansaVan.Core.Internal.Domain.Entities.ABTests;
+using LansaVan.Core.Internal.Storages;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -117,6 +121,74 @@ namespace LansaVan.Core.Tests
 
             var offers = await StandIn.WaitFor(Offers, x => x.Count > 0);
             Assert.Equal(new[] { 401L, 403L, 405L, 407L, 409L }, offers.Single().OrderBy(x => x));
+        }
+
+        [Fact]
+        public async Task AVersionConditionComparesTheUsersFirstVersionWithTheRulesVersion()
+        {
+            using (StandIn.UseExperiments(
+                Experiment(311, "[{ 'code': 'backend', 'firstVersion': { '<': '2.0' } }]"),
+                Experiment(312, "[{ 'code': 'backend', 'firstVersion': { '>': '2.0' } }]")))
+            {
+                PrepareABTests();
+                await Initialize(version: "1.2.3");
+
+                var offers = await StandIn.WaitFor(Offers, x => x.Count > 0);
+                Assert.Equal(new[] { 311L }, offers.Single());
+            }
+        }
+
+        [Fact]
+        public async Task EachUserGetsAStateForEachExperimentThatLeavesWithItsExperiment()
+        {
+            var expired = Experiment(702, "[{ 'code': 'ce', 'name': { '==': 'never' } }]");
+            expired["completionDate"] = 1;
+            using (StandIn.UseExperiments(Experiment(701, "[{ 'code': 'backend', 'level': { '>=': 1 } }]"), expired))
+            {
+                PrepareABTests();
+                await Initialize("player-1");
+                await StandIn.WaitFor(() => calls.ToList(), x => x.Contains("change Success"));
+                await ABTests.ApplyConfig();
+
+                await CoreModulesMediator.Analytics.SetUserId("player-2");
+                var offers = await StandIn.WaitFor(Offers, x => x.Count == 2);
+                Assert.Equal(new[] { 701L, 701L }, offers.Select(x => x.Single()));
+
+                await Deinitialize();
+                var received = StandIn.Requests(AppKey, "v2/remoteconfig/experiments").Count;
+                await Initialize("player-2");
+                await StandIn.WaitFor(() => StandIn.Requests(AppKey, "v2/remoteconfig/experiments"), x => x.Count > received);
+                await Task.Delay(300);
+            }
+
+            var states = CoreInjectKernel.Kernel.Get<IRepository<ABTestsExperimentStateEntity>>();
+            Assert.Equal(2, states.GetAll().Count(x => x.ExperimentId == 701));
+            Assert.DoesNotContain(states.GetAll(), x => x.ExperimentId == 702);
+        }
+
+        [Fact]
+        public async Task ADecimalRemoteValueIsReadTheSameInEveryCulture()
+        {
+            var experiment = Experiment(801, "[{ 'code': 'backend', 'level': { '>=': 1 } }]");
+            experiment["parameters"] = JArray.Parse("[{ 'key': 'speed', 'values': { 'A': '1.5', 'B': '2.5' } }]");
+            var culture = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using (StandIn.UseExperiments(experiment))
+                {
+                    PrepareABTests();
+                    ABTests.DefaultParams = new Dictionary<string, object> { { "speed", 1.0 } };
+                    await Initialize();
+                    await StandIn.WaitFor(() => calls.ToList(), x => x.Contains("change Success"));
+                }
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = culture;
+            }
+
+            Assert.Contains((double)ABTests.RemoteParams["speed"], new[] { 1.5, 2.5 });
         }
 
         [Fact]

@@ -134,8 +134,8 @@ namespace LansaVan.Core.Internal.Services.ABTests
 
 			foreach (var experiment in allExperiments)
 			{
-				if (!userExperimentIds.Contains(experiment.Id))
-					SaveExperimentState(user.Id, experiment.Id);
+				if (!userExperimentIds.Contains(experiment.ExperimentId))
+					SaveExperimentState(user.Id, experiment.ExperimentId);
 			}
 		}
 
@@ -147,7 +147,7 @@ namespace LansaVan.Core.Internal.Services.ABTests
 				.Where(x => now >= x.CompletionDate && x.CompletionDate != 0)
 				.ToArray();
 
-			var completedExperimentsIds = completedExperiments.Select(x => x.Id).ToArray();
+			var completedExperimentsIds = completedExperiments.Select(x => x.ExperimentId).ToArray();
 
 			var statesOfCompletedExperiments = abTestsExperimentStateRepository.GetAll()
 				.Where(x => completedExperimentsIds.Contains(x.ExperimentId))

@@ -246,12 +246,12 @@ namespace LansaVan.Core.Internal.Services.ABTests
             
             if (condition.ConditionsType == ABTestsConditionTypes.Local && !string.IsNullOrEmpty(eventCode) && eventJson != null)
             {
-                // Assumes a mask exists for this experiment. Masks are built only in
-                // UpdateExperimentsMasks, so that must run before local conditions are checked.
+                // Masks are built only in UpdateExperimentsMasks. An experiment without one yet
+                // finds no value here, so its local condition fails.
                 var mask = experimentsMasks.Where(x => x.ExperimentId == experiment.ExperimentId)
                                            .FirstOrDefault();
 
-                if (mask.EventKeysMask != null && mask.EventKeysMask.Contains(eventCode))
+                if (mask?.EventKeysMask != null && mask.EventKeysMask.Contains(eventCode))
                 {
                     return SearchFieldValue(eventJson, condition.SearchPath);
                 }
@@ -329,9 +329,9 @@ namespace LansaVan.Core.Internal.Services.ABTests
             {
                 if (value is string leftString)
                 {
-                    // The arguments are passed in reverse order (rule value first, actual value
-                    // second). CheckComparisonResult's sign handling has to match that order.
-                    if (comparison.Value is string rightString && VersionComparer.Compare(rightString, leftString, out var versionResult))
+                    // The actual value goes first and the rule value second, as in Compare, so a
+                    // negative result means the actual version is older than the rule's.
+                    if (comparison.Value is string rightString && VersionComparer.Compare(leftString, rightString, out var versionResult))
                     {
                         return CheckComparisonResult(key, versionResult);
                     }

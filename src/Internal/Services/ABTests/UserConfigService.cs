@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using LansaVan.Core.External.Resources;
 using LansaVan.Core.External.Tools;
@@ -119,10 +120,10 @@ namespace LansaVan.Core.Internal.Services.ABTests
                     return long.TryParse(remote, out var longResult) ? (object)longResult : null;
                     
                 case double _:
-                    return double.TryParse(remote, out var doubleResult) ? (object)doubleResult : null;
+                    return double.TryParse(remote, NumberStyles.Float, CultureInfo.InvariantCulture, out var doubleResult) ? (object)doubleResult : null;
 
                 case float _:
-                    return float.TryParse(remote, out var floatResult) ? (object)floatResult : null;
+                    return float.TryParse(remote, NumberStyles.Float, CultureInfo.InvariantCulture, out var floatResult) ? (object)floatResult : null;
 
                 case string _:
                     return remote;
