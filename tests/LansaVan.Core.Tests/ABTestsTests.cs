@@ -7,6 +7,7 @@ using LansaVan.Core.External.Modules.ABTests;
 using LansaVan.Core.External.Tools.Inject.Syntax;
 using LansaVan.Core.Internal.Domain.Entities.ABTests;
 using LansaVan.Core.Internal.Storages;
+using LansaVan.Core.Internal.Tools;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -139,7 +140,7 @@ namespace LansaVan.Core.Tests
         }
 
         [Fact]
-        public async Task EachUserGetsAStateForEachExperimentThatLeavesWithItsExperiment()
+        public async Task EachUserGetsAStateForEachExperimentThatLeavesWithItsExperimentOrUser()
         {
             var expired = Experiment(702, "[{ 'code': 'ce', 'name': { '==': 'never' } }]");
             expired["completionDate"] = 1;
@@ -164,6 +165,10 @@ namespace LansaVan.Core.Tests
             var states = CoreInjectKernel.Kernel.Get<IRepository<ABTestsExperimentStateEntity>>();
             Assert.Equal(2, states.GetAll().Count(x => x.ExperimentId == 701));
             Assert.DoesNotContain(states.GetAll(), x => x.ExperimentId == 702);
+
+            await CoreModulesMediator.Analytics.ReplaceUserId("player-2", "player-1");
+            Assert.Equal("player-1", await CoreModulesMediator.Analytics.GetUserId());
+            Assert.Single(states.GetAll(), x => x.ExperimentId == 701);
         }
 
         [Fact]
@@ -189,6 +194,24 @@ namespace LansaVan.Core.Tests
             }
 
             Assert.Contains((double)ABTests.RemoteParams["speed"], new[] { 1.5, 2.5 });
+        }
+
+        [Fact]
+        public async Task ATimerTaskThatLaunchesItselfAgainRunsAgain()
+        {
+            var timerTask = new CustomTimerTask(0.1);
+            var runs = 0;
+            void Run()
+            {
+                if (++runs == 1)
+                {
+                    timerTask.LaunchTask(Run);
+                }
+            }
+
+            timerTask.LaunchTask(Run);
+
+            Assert.Equal(2, await StandIn.WaitFor(() => runs, x => x == 2));
         }
 
         [Fact]

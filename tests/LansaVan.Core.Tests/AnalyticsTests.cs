@@ -3,7 +3,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using LansaVan.Core.External;
 using LansaVan.Core.External.Modules.Analytics;
+using LansaVan.Core.External.Tools.Inject.Syntax;
+using LansaVan.Core.External.Tools.Queue;
+using LansaVan.Core.Internal.Domain.Entries.Analytics;
 using LansaVan.Core.Internal.Logs;
+using LansaVan.Core.Internal.Storages;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -50,9 +54,16 @@ namespace LansaVan.Core.Tests
             await Analytics.SetCurrentLevel(5);
             await Analytics.SetApplicationVersion("2.0.1");
             Assert.Equal("2.0.1", await Analytics.GetApplicationVersion());
+            var tools = CoreInjectKernel.Kernel.Get<IRepository<SdkToolsEntry>>();
+            var stored = tools.GetAll().Single();
+            stored.RemoveMetadataByKey("sdkVersion");
+            tools.Update(stored);
 
             await Deinitialize();
             await Initialize(level: null, version: null);
+
+            var checkedAgain = CoreInjectKernel.Kernel.Get<IRepository<SdkToolsEntry>>().GetAll().Single();
+            Assert.Equal(CoreModulesMediator.Manage.SdkVersion, checkedAgain.GetMetadataByKey("sdkVersion"));
 
             Assert.Equal(deviceId, await Analytics.GetDeviceId());
             Assert.Equal("player-2", await Analytics.GetUserId());
@@ -162,6 +173,28 @@ namespace LansaVan.Core.Tests
             await Initialize();
             var events = await StandIn.WaitFor(() => StandIn.Events(AppKey, "tr"), x => x.Count > 0);
             Assert.Equal(3, (long)events.Single()["step"]);
+        }
+
+        [Fact]
+        public async Task ReleasingAQueueEndsTheWorkStillWaitingInIt()
+        {
+            var queue = new TaskQueue();
+            var started = new TaskCompletionSource<bool>();
+            var gate = new TaskCompletionSource<bool>();
+            var running = queue.Enqueue(() =>
+            {
+                started.SetResult(true);
+                return gate.Task;
+            }, TaskPriority.Normal);
+            var waiting = queue.Enqueue(() => Task.FromResult(true), TaskPriority.High);
+
+            await started.Task;
+            queue.Release();
+            gate.SetResult(true);
+
+            Assert.True(await running);
+            Assert.Same(waiting, await Task.WhenAny(waiting, Task.Delay(5000)));
+            Assert.False(waiting.Result);
         }
 
         [Fact]

@@ -1,9 +1,12 @@
 using System;
+using System.IO;
 using System.Threading.Tasks;
 using LansaVan.Core.External;
+using LansaVan.Core.External.Dependencies.Settings;
 using LansaVan.Core.External.Modules.Logging;
 using LansaVan.Core.External.Tools.Inject.Syntax;
 using LansaVan.Core.External.Tools.Queue;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace LansaVan.Core.Tests
@@ -30,6 +33,16 @@ namespace LansaVan.Core.Tests
         protected Task Initialize(string userId = null, int? level = 1, string version = "1.2.3")
         {
             return CoreModulesMediator.Analytics.Initialize(AppKey, ELogLevel.Debug, level, userId, version, true);
+        }
+
+        /// <summary>
+        /// Leaves an older SDK's data for this app key, which the first Initialize migrates.
+        /// </summary>
+        protected void WriteMigrationData(JObject data)
+        {
+            var folder = CoreInjectKernel.Kernel.Get<IStorageSettings>().GetDatabaseFolderPath(AppKey);
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(Path.Combine(folder, "migration.json"), data.ToString());
         }
 
         /// <summary>

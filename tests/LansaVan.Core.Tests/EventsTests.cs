@@ -3,7 +3,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using LansaVan.Core.External;
 using LansaVan.Core.External.Modules.Analytics;
+using LansaVan.Core.External.Tools.Inject.Syntax;
 using LansaVan.Core.Internal.Logs;
+using LansaVan.Core.Internal.Storages;
+using LansaVan.Core.Internal.Storages.Entries;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -91,6 +94,25 @@ namespace LansaVan.Core.Tests
                 Assert.True(JToken.DeepEquals(JObject.Parse("{'quest':{'gold':100}}"), sent["earned"]));
                 Assert.True(JToken.DeepEquals(JObject.Parse("{'shop':{'gems':10}}"), sent["bought"]));
             }
+        }
+
+        [Fact]
+        public async Task EachUserKeepsTheTimeOfItsOwnLastAccrual()
+        {
+            WriteMigrationData(new JObject
+            {
+                { "DeviceId", "accrual-device" },
+                { "ActiveUserId", "player-1" },
+                { "Users", new JArray { new JObject { { "UserId", "player-1" } }, new JObject { { "UserId", "player-2" } } } }
+            });
+
+            await Initialize(level: null);
+            await Analytics.CurrencyAccrual(EAccrualType.Earned, "quest", "gold", 5);
+            await Analytics.CurrencyAccrual(EAccrualType.Earned, "quest", "gold", 5);
+
+            var users = CoreInjectKernel.Kernel.Get<IRepository<UserEntry>>().GetAll().Select(x => x.Id).OrderBy(x => x);
+            var infos = CoreInjectKernel.Kernel.Get<IRepository<CurrencyAccrualInfoEntry>>().GetAll();
+            Assert.Equal(users, infos.Select(x => x.UserId).OrderBy(x => x));
         }
 
         [Fact]
@@ -216,12 +238,14 @@ namespace LansaVan.Core.Tests
                 await Answered("v2/analytics/config");
 
                 await Analytics.CustomEvent(new string('n', 100), new Dictionary<string, object> { { "v", new string('v', 300) } });
+                await Analytics.CustomEvent(string.Concat(Enumerable.Repeat("\U0001F409", 40)), new Dictionary<string, object>());
                 await Analytics.CurrentBalance(new Dictionary<string, long> { { "gold", 1 }, { "gems", 2 }, { "wood", 3 } });
             }
 
             var custom = await Sent("ce");
             Assert.Equal(72, ((string)custom["name"]).Length);
             Assert.Equal(255, ((string)custom["parameters"]["v"]).Length);
+            Assert.Contains(StandIn.Events(AppKey, "ce"), x => ((string)x["name"]).Length == 80);
             var balance = await Sent("cb");
             Assert.Equal(2, ((JObject)balance["balance"]).Count);
         }

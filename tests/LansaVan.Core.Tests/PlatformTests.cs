@@ -53,9 +53,7 @@ namespace LansaVan.Core.Tests
         [Fact]
         public async Task AnOlderSdksDataIsMigratedOnFirstStart()
         {
-            var folder = CoreInjectKernel.Kernel.Get<IStorageSettings>().GetDatabaseFolderPath(AppKey);
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "migration.json"), new JObject
+            WriteMigrationData(new JObject
             {
                 { "DeviceId", "old-device" },
                 { "ActiveUserId", "player-2" },
@@ -65,7 +63,7 @@ namespace LansaVan.Core.Tests
                         new JObject { { "UserId", "player-2" }, { "Level", 7 }, { "TutorialSteps", new JArray(1, 2) } }
                     }
                 }
-            }.ToString());
+            });
 
             await Initialize(level: null);
 

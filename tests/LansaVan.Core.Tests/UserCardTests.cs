@@ -1,11 +1,8 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using LansaVan.Core.External;
-using LansaVan.Core.External.Dependencies.Settings;
 using LansaVan.Core.External.Modules.UserCard;
-using LansaVan.Core.External.Tools.Inject.Syntax;
 using LansaVan.Core.Internal.Logs;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -59,13 +56,11 @@ namespace LansaVan.Core.Tests
         [Fact]
         public async Task TheReservedKeysSendTheirOwnEventsAndStayOutOfTheCard()
         {
-            var folder = CoreInjectKernel.Kernel.Get<IStorageSettings>().GetDatabaseFolderPath(AppKey);
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "migration.json"), new JObject
+            WriteMigrationData(new JObject
             {
                 { "DeviceId", "card-device" },
                 { "Users", new JArray { new JObject { { "UserId", "card-device" }, { "UserCard", new JObject { { "tester", true }, { "cheater", true }, { "nick", "old" } } } } } }
-            }.ToString());
+            });
 
             await Initialize();
             await UserCard.Set("Cheater", true);

@@ -19,8 +19,9 @@ namespace LansaVan.Core.Internal.Restrictions
                 Log.Warning(this, ValidationLogs.StingWasTruncatedTo(method, argument, value, max));
                 var stringInfo = new StringInfo(value);
                 // Cuts by text elements so surrogate pairs and combining sequences are not split.
-                // Max counts text elements, while the check above counts UTF-16 units.
-                return stringInfo.SubstringByTextElements(0, max);
+                // Max counts text elements, while the check above counts UTF-16 units, so a value
+                // of max text elements or fewer comes back whole.
+                return stringInfo.SubstringByTextElements(0, System.Math.Min(max, stringInfo.LengthInTextElements));
             }
 
             return value;

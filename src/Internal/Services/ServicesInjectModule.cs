@@ -169,6 +169,7 @@ namespace LansaVan.Core.Internal.Services
                 var userRevenueRepository = kernel.Get<IRepository<CurrencyAccrualEntry>>();
                 var eventRepository = kernel.Get<IRepository<EventEntry>>();
                 var packageRepository = kernel.Get<IRepository<PackageEntry>>();
+                var abTestsExperimentStateRepository = kernel.Get<IRepository<ABTestsExperimentStateEntity>>();
 
                 // Argument order here differs from the order the repositories are fetched above:
                 // eventRepository comes before levelResourceRepository, and the user-parameter
@@ -176,7 +177,8 @@ namespace LansaVan.Core.Internal.Services
                 // shape only through their generic argument, so a reorder that still compiles
                 // would need the UserService constructor signature checked by hand.
                 return new UserService(stateManager, projectRepository, userRepository, tutorialStepRepository, userRevenueInfoRepository,
-                    userRevenueRepository, eventRepository,levelResourceRepository, packageRepository, userParametersRepository, userParametersInfoRepository);
+                    userRevenueRepository, eventRepository,levelResourceRepository, packageRepository, userParametersRepository, userParametersInfoRepository,
+                    abTestsExperimentStateRepository);
             }).InSingletonScope();
             
             // StateService has no dependencies and is created directly; the singleton scope still

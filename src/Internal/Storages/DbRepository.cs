@@ -120,7 +120,7 @@ namespace LansaVan.Core.Internal.Storages
 
 			if (loaded) return;
 
-			IRecordsReader recordsReader = database.SelectAllRecords(tableName);
+			using IRecordsReader recordsReader = database.SelectAllRecords(tableName);
 
 			var loadedEntries = new List<TModel>();
 			while (recordsReader.ReadNext())

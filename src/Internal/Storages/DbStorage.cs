@@ -55,11 +55,11 @@ namespace LansaVan.Core.Internal.Storages
 		public async Task Initialize(string appKey)
 		{
 			Ensure.ArgumentNotNullOrEmpty(appKey, nameof(appKey));
-			// The key is stored before the already-initialized check, so a second Initialize call
-			// throws but still replaces the key used by GetSdkFolderPath.
-			applicationKey = appKey;
-
+			// The key is stored after the already-initialized check, so a second Initialize call
+			// throws and leaves the key used by GetSdkFolderPath as it was.
 			if (IsInitialized) throw new Exception(ExceptionMessages.StorageIsAlreadyInitialized());
+
+			applicationKey = appKey;
 
 			// The existence check runs before database.Initialize, which presumably creates the
 			// file, so it can detect a first launch.

@@ -14,6 +14,7 @@ namespace LansaVan.Core.Internal.Tools
         private long? startTimetamp;
         private Timer timer;
         private System.Action task;
+        private readonly object lockObject = new object();
 
         public CustomTimerTask(double delayInSeconds)
         {
@@ -46,38 +47,52 @@ namespace LansaVan.Core.Internal.Tools
         
         public void LaunchTask(System.Action task)
         {
-            if (timer != null)
+            lock (lockObject)
             {
-                StopTask();
+                if (timer != null)
+                {
+                    StopTask();
+                }
+                this.task = task;
+                // A delay of 2.5 seconds gives 2500 ms. A zero or negative delay makes the Timer
+                // constructor throw.
+                timer = new Timer(delayInSeconds * 1000);
+                // Fires once rather than repeating.
+                timer.AutoReset = false;
+                timer.Elapsed += OnTimerElapsed;
+                timer.Enabled = true;
+                startTimetamp = Time.GetTimestampInMilliseconds();
             }
-            this.task = task;
-            // A delay of 2.5 seconds gives 2500 ms. A zero or negative delay makes the Timer
-            // constructor throw.
-            timer = new Timer(delayInSeconds * 1000);
-            // Fires once rather than repeating.
-            timer.AutoReset = false;
-            timer.Elapsed += OnTimerElapsed;
-            timer.Enabled = true;
-            startTimetamp = Time.GetTimestampInMilliseconds();
         }
         
         public void StopTask()
         {
-            if (timer != null)
+            lock (lockObject)
             {
-                timer.Stop();
-                timer.Dispose();
-                timer = null;
+                if (timer != null)
+                {
+                    timer.Stop();
+                    timer.Dispose();
+                    timer = null;
+                }
             }
         }
 
         /// <summary>
-        /// The task runs before the timer is disposed.
+        /// A timer that a later launch replaced does nothing. The current one is disposed before
+        /// its task runs, so a task that launches again keeps its new timer.
         /// </summary>
         private void OnTimerElapsed(object sender, ElapsedEventArgs e)
         {
-            task.Invoke();
-            StopTask();
+            System.Action elapsedTask;
+            lock (lockObject)
+            {
+                if (sender != timer)
+                    return;
+                elapsedTask = task;
+                StopTask();
+            }
+            elapsedTask.Invoke();
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using LansaVan.Core.External.Tools.Inject;
 using LansaVan.Core.Internal.Logs;
@@ -22,11 +23,14 @@ namespace LansaVan.Core.External.Tools.Queue
         public void Release()
         {
 	        // The flag is set before taking the lock, so in-flight checks see it at once. Any
-	        // running task still completes, but queued ones are dropped.
+	        // running task still completes. Queued ones are started once more, only to skip their
+	        // work and give their callers the default result.
 	        released = true;
 	        
 	        lock (lockObject)
 	        {
+		        foreach (var skipped in hightPriorityTaskQueue.Concat(normalPriorityTaskQueue))
+			        skipped.Invoke();
 		        normalPriorityTaskQueue.Clear();
 		        hightPriorityTaskQueue.Clear();
 	        }

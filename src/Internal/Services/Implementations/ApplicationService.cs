@@ -140,15 +140,16 @@ namespace LansaVan.Core.Internal.Services.Implementations
         /// <summary>
         /// Start and foreground share this handler, and background and stop share the deactivate
         /// one, so subscribers cannot tell them apart. The event is read when the queued task runs,
-        /// not when the platform fires, so only subscribers present then are called.
+        /// not when the platform fires, so only subscribers present then are called, one after
+        /// another, each awaited.
         /// </summary>
         private void ApplicationActivateEventHandler()
         {
             this.mainTaskQueue.EnqueueWithoutCallback(async () =>
             {
-                if (OnApplicationActivate != null)
+                foreach (Func<T.Task> handler in OnApplicationActivate?.GetInvocationList() ?? Array.Empty<Delegate>())
                 {
-                    await OnApplicationActivate().ConfigureAwait(false);
+                    await handler().ConfigureAwait(false);
                 }
             }, TaskPriority.Normal);
         }
@@ -157,9 +158,9 @@ namespace LansaVan.Core.Internal.Services.Implementations
         {
             this.mainTaskQueue.EnqueueWithoutCallback(async () =>
             {
-                if (OnApplicationDeactivate != null)
+                foreach (Func<T.Task> handler in OnApplicationDeactivate?.GetInvocationList() ?? Array.Empty<Delegate>())
                 {
-                    await OnApplicationDeactivate().ConfigureAwait(false);
+                    await handler().ConfigureAwait(false);
                 }
             }, TaskPriority.Normal);
         }

@@ -122,9 +122,19 @@ namespace LansaVan.Core.Internal.Services.Implementations
 
             networkTaskQueue.EnqueueWithoutCallback(async () =>
             {
+                if (released)
+                {
+                    return;
+                }
+
                 Log.Debug(this, DebugLogs.TryingToGetAnalyticsConfigurationFromServer());
 
                 var baseConfig = await backend.RequestConfig(activeProject.ApplicationId, identifiers, version);
+                if (released)
+                {
+                    return;
+                }
+
                 if (baseConfig is ResultConfig resultConfig)
                 {
                     Log.Debug(this, DebugLogs.SdkConfigHasBeenReceived(resultConfig.RawConfig));
@@ -559,13 +569,18 @@ namespace LansaVan.Core.Internal.Services.Implementations
         /// <summary>
         /// The delay runs on the thread pool, and the action is then queued at high priority on the
         /// main queue. This means it starts no sooner than the delay, plus however long the queue
-        /// takes.
+        /// takes. Once the service is released, nothing is queued.
         /// </summary>
         private void RunInMainTaskQueueWithDelay(int milliseconds, Action action)
         {
             Task.Run(async () =>
             {
                 await Task.Delay(milliseconds).ConfigureAwait(false);
+                if (released)
+                {
+                    return;
+                }
+
                 mainTaskQueue.EnqueueWithoutCallback(() => action(), TaskPriority.High);
             });
         }
@@ -575,6 +590,11 @@ namespace LansaVan.Core.Internal.Services.Implementations
             Task.Run(async () =>
             {
                 await Task.Delay(milliseconds).ConfigureAwait(false);
+                if (released)
+                {
+                    return;
+                }
+
                 mainTaskQueue.EnqueueWithoutCallback(async () => await action().ConfigureAwait(false), TaskPriority.High);
             });
         }

@@ -170,7 +170,7 @@ namespace LansaVan.Core.Internal.Services.Implementations
         {
             Ensure.ArgumentNotNull(userEntry, nameof(userEntry));
 
-            var currenciesAccrualInfo = currencyAccrualInfoRepository.GetAll().FirstOrDefault((x) => x.Id == userEntry.Id);
+            var currenciesAccrualInfo = currencyAccrualInfoRepository.GetAll().FirstOrDefault((x) => x.UserId == userEntry.Id);
             if (currenciesAccrualInfo != null)
                 return currenciesAccrualInfo;
 

@@ -147,12 +147,16 @@ namespace LansaVan.Core.Internal.Services.Implementations
             string prevSdkVersion = sdkToolsEntry?.GetMetadataByKey("sdkVersion");
 
             // A missing entry or an empty stored version is treated as a first install, and
-            // "0.0.0" is reported as the previous version.
+            // "0.0.0" is reported as the previous version. A stored entry is kept and updated.
             if (sdkToolsEntry == null || String.IsNullOrEmpty(prevSdkVersion))
             {
-                sdkToolsEntry = new SdkToolsEntry();
+                var storedEntry = sdkToolsEntry;
+                sdkToolsEntry = storedEntry ?? new SdkToolsEntry();
                 sdkToolsEntry.SetMetadataByKey("sdkVersion", currentSdkVersion);
-                sdkToolsRepository.Add(sdkToolsEntry);
+                if (storedEntry == null)
+                    sdkToolsRepository.Add(sdkToolsEntry);
+                else
+                    sdkToolsRepository.Update(sdkToolsEntry);
                 return new SdkVersions("0.0.0", currentSdkVersion);
             }
             

@@ -261,9 +261,9 @@ namespace LansaVan.Core.Internal.Services.Implementations
                         {
                             return;
                         }
-                        // remove package
-                        packageRepository.Remove(package);
+                        // The mark is cleared first, while the package still holds its Id.
                         sendingPackageIds.Remove(package.Id);
+                        packageRepository.Remove(package);
                         if (OnReportSend != null)
                         {
                             var aUser = stateManager.GetActiveUser();

@@ -65,7 +65,8 @@ namespace LansaVan.Core.Internal.Services.Implementations
 
         /// <summary>
         /// Handlers are detached before the timers are disposed. The fields are then null, so any
-        /// later call on this service throws NullReferenceException.
+        /// later call on this service throws NullReferenceException; a tick already running when
+        /// this happens enqueues nothing.
         /// </summary>
         public void Release()
         {
@@ -187,7 +188,7 @@ namespace LansaVan.Core.Internal.Services.Implementations
         /// </summary>
         private void AliveTimerTickEventHandler(object sender, ElapsedEventArgs args)
         {
-            mainTaskQueue.EnqueueWithoutCallback(async () =>
+            mainTaskQueue?.EnqueueWithoutCallback(async () =>
             {
                 // Subscribers are read when the queued task runs, not when the timer fired.
                 if (OnAliveTimerTick != null)
@@ -201,7 +202,7 @@ namespace LansaVan.Core.Internal.Services.Implementations
         {
             Log.Debug(this, DebugLogs.CurrencyAccrualsTimerTick());
 
-            mainTaskQueue.EnqueueWithoutCallback(async () =>
+            mainTaskQueue?.EnqueueWithoutCallback(async () =>
             {
                 if (OnCurrencyAccrualTimerTick != null)
                 {
@@ -212,7 +213,7 @@ namespace LansaVan.Core.Internal.Services.Implementations
 
         private void RequestTimerTickEventHandler(object sender, ElapsedEventArgs args)
         {
-            mainTaskQueue.EnqueueWithoutCallback(async () =>
+            mainTaskQueue?.EnqueueWithoutCallback(async () =>
             {
                 if (OnRequestTimerTick != null)
                 {
@@ -223,7 +224,7 @@ namespace LansaVan.Core.Internal.Services.Implementations
 
         private void ActivityTimerTickEventHandler(object sender, ElapsedEventArgs args)
         {
-            mainTaskQueue.EnqueueWithoutCallback(async () =>
+            mainTaskQueue?.EnqueueWithoutCallback(async () =>
             {
                 if (OnActivityTimerTick != null)
                 {

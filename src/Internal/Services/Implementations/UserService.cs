@@ -5,6 +5,7 @@ using LansaVan.Core.External.Resources;
 using LansaVan.Core.External.Tools;
 using LansaVan.Core.External.Tools.Inject;
 using LansaVan.Core.Internal.Domain.Entities;
+using LansaVan.Core.Internal.Domain.Entities.ABTests;
 using LansaVan.Core.Internal.Logs;
 using LansaVan.Core.Internal.Managers;
 using LansaVan.Core.Internal.Storages;
@@ -29,13 +30,14 @@ namespace LansaVan.Core.Internal.Services.Implementations
         private IRepository<PackageEntry> packageRepository;
         private IRepository<UserParameterEntry> userParameterRepository;
         private IRepository<UserParametersInfoEntry> userParametersInfoRepository;
+        private IRepository<ABTestsExperimentStateEntity> abTestsExperimentStateRepository;
 
         private LocationEntity locationEntity;
 
         public UserService(IStateManager stateManager, IRepository<ProjectEntry> projectRepository, IRepository<UserEntry> userRepository, IRepository<TutorialStepMarkEntry> tutorialStepMarkRepository,
             IRepository<CurrencyAccrualInfoEntry> currencyAccrualsInfoRepository, IRepository<CurrencyAccrualEntry> currencyAccrualRepository, IRepository<EventEntry> eventRepository,
             IRepository<LevelResourceEntry> levelResourceRepository, IRepository<PackageEntry> packageRepository, IRepository<UserParameterEntry> userParameterRepository,
-            IRepository<UserParametersInfoEntry> userParametersInfoRepository)
+            IRepository<UserParametersInfoEntry> userParametersInfoRepository, IRepository<ABTestsExperimentStateEntity> abTestsExperimentStateRepository)
         {
             Ensure.ArgumentNotNull(stateManager, nameof(stateManager));
             Ensure.ArgumentNotNull(projectRepository, nameof(projectRepository));
@@ -48,6 +50,7 @@ namespace LansaVan.Core.Internal.Services.Implementations
             Ensure.ArgumentNotNull(packageRepository, nameof(packageRepository));
             Ensure.ArgumentNotNull(userParameterRepository, nameof(userParameterRepository));
             Ensure.ArgumentNotNull(userParametersInfoRepository, nameof(userParametersInfoRepository));
+            Ensure.ArgumentNotNull(abTestsExperimentStateRepository, nameof(abTestsExperimentStateRepository));
 
             this.stateManager = stateManager;
             this.projectRepository = projectRepository;
@@ -60,6 +63,7 @@ namespace LansaVan.Core.Internal.Services.Implementations
             this.packageRepository = packageRepository;
             this.userParameterRepository = userParameterRepository;
             this.userParametersInfoRepository = userParametersInfoRepository;
+            this.abTestsExperimentStateRepository = abTestsExperimentStateRepository;
         }
 
         public bool IsInitialized { get; private set; }
@@ -378,6 +382,9 @@ namespace LansaVan.Core.Internal.Services.Implementations
 
             foreach (var tutorialStepMarkEntry in tutorialStepMarkRepository.GetAll().Where(x => x.UserId == userEntry.Id).ToArray())
                 tutorialStepMarkRepository.Remove(tutorialStepMarkEntry);
+
+            foreach (var experimentStateEntry in abTestsExperimentStateRepository.GetAll().Where(x => x.UserId == userEntry.Id).ToArray())
+                abTestsExperimentStateRepository.Remove(experimentStateEntry);
             
             // The user row is removed last, after every entry keyed by its Id, so no dependent
             // rows remain tied to a missing user partway through.
@@ -509,12 +516,14 @@ namespace LansaVan.Core.Internal.Services.Implementations
             projectRepository = null;
             userRepository = null;
             tutorialStepMarkRepository = null;
+            currencyAccrualsInfoRepository = null;
             currencyAccrualRepository = null;
             eventRepository = null;
             levelResourceRepository = null;
             packageRepository = null;
             userParameterRepository = null;
             userParametersInfoRepository = null;
+            abTestsExperimentStateRepository = null;
         }
     }
 }

@@ -64,9 +64,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events {
 			if (parameters != null && parameters.Count > 0) {
 				str.Append("\t parameters: " + EventParametersConstants.NewLineSymbol);
 				var strings = parameters.Select(x => $"\t\t key: {x.Key} value: {x.Value}").ToArray();
-				// Uses Append, not AppendLine, so the last parameter runs straight into the
-				// inProgress line when both are present.
-				str.Append(string.Join(EventParametersConstants.NewLineSymbol, strings));
+				str.AppendLine(string.Join(EventParametersConstants.NewLineSymbol, strings));
 			}
 			str.AppendIfNotNullOrEmpty(inProgress, "\t inProgress: " + inProgress + EventParametersConstants.NewLineSymbol);
 			var outString = str.ToString().RemoveNewLineSymbolFromEnd();

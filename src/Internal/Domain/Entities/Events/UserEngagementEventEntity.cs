@@ -55,10 +55,9 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events
         {
             var result = new StringBuilder();
 
-            // sessionId is in the JSON but not in this text dump, so the two outputs do not list
-            // the same fields.
             result.Append("\t code: " + code + "\n");
             result.Append($"\t timestamp: {timestamp}\n");
+            result.Append($"\t sessionId: {sessionId}\n");
             result.Append($"\t level: {level}\n");
             result.Append($"\t length: {length}\n");
             result.AppendIfNotNullOrEmpty(inProgress, "\t inProgress: " + inProgress + "\n");

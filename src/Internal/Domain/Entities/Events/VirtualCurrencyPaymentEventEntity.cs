@@ -96,9 +96,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events
                 result.Append("\t purchasePrice: \n");
                 var purchasePriceStrings = purchasePrice.Select(x => $"\t\t currency: {x.Key} price: {x.Value}")
                                                         .ToArray();
-                // The last price line has no newline, so the inProgress line that follows runs
-                // straight onto it when both are present.
-                result.Append(string.Join("\n", purchasePriceStrings));
+                result.AppendLine(string.Join("\n", purchasePriceStrings));
             }
 
             result.AppendIfNotNullOrEmpty(inProgress, "\t inProgress: " + inProgress + "\n");

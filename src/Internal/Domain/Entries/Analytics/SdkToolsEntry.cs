@@ -11,9 +11,7 @@ namespace LansaVan.Core.Internal.Domain.Entries.Analytics
         /// </summary>
         public string GetMetadataByKey(string key)
         {
-            // A missing stored value makes metadata null here, so TryGetValue would throw, unlike
-            // SetMetadataByKey which falls back to a new object.
-            var metadata = this.GetJson("metadata");
+            var metadata = this.GetJson("metadata") ?? new JObject();
             var value = string.Empty;
             if (metadata.TryGetValue(key, out var val))
             {
@@ -35,7 +33,7 @@ namespace LansaVan.Core.Internal.Domain.Entries.Analytics
         {
             // The whole object is read, changed and written back, so removing a key that is absent
             // leaves the content unchanged.
-            var metadata = GetJson("metadata");
+            var metadata = GetJson("metadata") ?? new JObject();
             metadata.Remove(key);
             SetJson("metadata", metadata);
         }
