@@ -16,7 +16,6 @@ using LansaVan.Core.Internal.Restrictions;
 using LansaVan.Core.Internal.Services;
 using LansaVan.Core.Internal.Storages;
 using LansaVan.Core.Platform;
-using IInjectKernel = LansaVan.Core.External.Tools.Inject.IInjectKernel;
 
 namespace LansaVan.Core.External
 {

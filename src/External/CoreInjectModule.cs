@@ -12,8 +12,8 @@ namespace LansaVan.Core.External
         /// </summary>
         public override void Load()
         {
-            Bind<ITaskQueue>("MAIN_QUEUE_INJECT_KEY").To<TaskQueue>(kernel => new TaskQueue()).InSingletonScope(); 
-            Bind<ITaskQueue>("NETWORK_QUEUE_INJECT_KEY").To<TaskQueue>(kernel => new TaskQueue()).InSingletonScope(); 
+            Bind<ITaskQueue>(CoreInjectIdentifiers.MAIN_QUEUE_INJECT_KEY).To<TaskQueue>(kernel => new TaskQueue()).InSingletonScope(); 
+            Bind<ITaskQueue>(CoreInjectIdentifiers.NETWORK_QUEUE_INJECT_KEY).To<TaskQueue>(kernel => new TaskQueue()).InSingletonScope(); 
         }
     }
 }

@@ -63,7 +63,7 @@ namespace LansaVan.Core.External
         /// </summary>
         public static async void Deinitialize()
         {
-            var queue = CoreInjectKernel.Kernel.Get<ITaskQueue>("MAIN_QUEUE_INJECT_KEY");
+            var queue = CoreInjectKernel.Kernel.Get<ITaskQueue>(CoreInjectIdentifiers.MAIN_QUEUE_INJECT_KEY);
 
             if (queue != null)
             {
