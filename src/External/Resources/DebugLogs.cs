@@ -23,13 +23,11 @@ namespace LansaVan.Core.External.Resources
         public static string RequestResponse(string url, string type, string headers, string encodedHeaders,
             string uuid, string content)
         {
-            var headersString = headers;
-            var encHeadersString = encodedHeaders;
             return "[Network Module]\n" +
                    "Method: " + url + "\n" +
                    "Content - type: " + type + "\n" +
-                   "Headers: " + headersString + "\n" +
-                   "EncodedHeaders: " + encHeadersString + "\n" +
+                   "Headers: " + headers + "\n" +
+                   "EncodedHeaders: " + encodedHeaders + "\n" +
                    "Content UUID: " + uuid + "\n" +
                    "Content: " + content;
         }
@@ -148,7 +146,7 @@ namespace LansaVan.Core.External.Resources
             return $"BackendIdentifiers: let's retry after: {seconds}";
         }
 
-        public static string BackendIdentifiersDonNotBeRetry()
+        public static string BackendIdentifiersDoNotRetry()
         {
             return $"BackendIdentifiers: doNotRetry";
         }

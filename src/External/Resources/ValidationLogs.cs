@@ -76,7 +76,7 @@ namespace LansaVan.Core.External.Resources
         /// <summary>
         /// The max argument is printed in quotes as the permitted length.
         /// </summary>
-        public static string StingWasTruncatedTo(string method, string argument, string value, long max)
+        public static string StringWasTruncatedTo(string method, string argument, string value, long max)
         {
             return $"{InMethodAnErrorHasOccurred(method)}" +
                    $"\n\t{argument}: {value} is longer than it is permitted." +

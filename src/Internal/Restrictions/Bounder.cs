@@ -16,7 +16,7 @@ namespace LansaVan.Core.Internal.Restrictions
 
             if (value.Length > max)
             {
-                Log.Warning(this, ValidationLogs.StingWasTruncatedTo(method, argument, value, max));
+                Log.Warning(this, ValidationLogs.StringWasTruncatedTo(method, argument, value, max));
                 var stringInfo = new StringInfo(value);
                 // Cuts by text elements so surrogate pairs and combining sequences are not split.
                 // Max counts text elements, while the check above counts UTF-16 units, so a value

@@ -92,8 +92,6 @@ namespace LansaVan.Core.External.Tools.Inject
 
             lock (this.kernelLockObject)
             {
-                Ensure.ArgumentNotNull(binding, "binding");
-
                 var identifier = new BindingIdentifier(binding.TargetType, binding.Key);
                 // Dictionary.Add throws on a duplicate type and key, so each pair can be bound
                 // only once.

@@ -14,7 +14,7 @@ namespace LansaVan.Core.External.Tools.Queue
     sealed class TaskQueue : ITaskQueue, IReleasable
     {
         private readonly Queue<Action> normalPriorityTaskQueue = new Queue<Action>();
-        private readonly Queue<Action> hightPriorityTaskQueue = new Queue<Action>();
+        private readonly Queue<Action> highPriorityTaskQueue = new Queue<Action>();
         private readonly object lockObject = new object();
 
         private bool executing;
@@ -29,10 +29,10 @@ namespace LansaVan.Core.External.Tools.Queue
 	        
 	        lock (lockObject)
 	        {
-		        foreach (var skipped in hightPriorityTaskQueue.Concat(normalPriorityTaskQueue))
+		        foreach (var skipped in highPriorityTaskQueue.Concat(normalPriorityTaskQueue))
 			        skipped.Invoke();
 		        normalPriorityTaskQueue.Clear();
-		        hightPriorityTaskQueue.Clear();
+		        highPriorityTaskQueue.Clear();
 	        }
         }
 
@@ -40,11 +40,11 @@ namespace LansaVan.Core.External.Tools.Queue
         {
             Ensure.ArgumentNotNull(task, nameof(task));
 
-            var taskCompletitionSource = new TaskCompletionSource<T>();
+            var taskCompletionSource = new TaskCompletionSource<T>();
 
             // Once the queue is released, the result is the default value and the task is never
             // run. The same check happens again under the lock.
-            if (released == true)
+            if (released)
             {
 	            return Task.FromResult<T>(default);
             }
@@ -56,9 +56,9 @@ namespace LansaVan.Core.External.Tools.Queue
                 var innerActionTask = Task.Run(async () =>
                 {
                     // Work dequeued after release is skipped, but the chain still advances.
-                    if (released == true)
+                    if (released)
                     {
-	                    FinishWithResultAndInvokeNext(taskCompletitionSource, default);
+	                    FinishWithResultAndInvokeNext(taskCompletionSource, default);
 
 	                    return;
                     }
@@ -78,13 +78,13 @@ namespace LansaVan.Core.External.Tools.Queue
                         result = default;
                     }
 
-                    FinishWithResultAndInvokeNext(taskCompletitionSource, result);
+                    FinishWithResultAndInvokeNext(taskCompletionSource, result);
                 });
             }
 
             lock (lockObject)
             {
-	            if (released == true)
+	            if (released)
 	            {
 		            return Task.FromResult<T>(default);
 	            }
@@ -95,7 +95,7 @@ namespace LansaVan.Core.External.Tools.Queue
                         normalPriorityTaskQueue.Enqueue(Action);
                         break;
                     case TaskPriority.High:
-                        hightPriorityTaskQueue.Enqueue(Action);
+                        highPriorityTaskQueue.Enqueue(Action);
                         break;
                     default:
                         // An unknown priority throws while the lock is held. No work is queued in
@@ -106,7 +106,7 @@ namespace LansaVan.Core.External.Tools.Queue
                 TryInvokeNext();
             }
 
-            return taskCompletitionSource.Task;
+            return taskCompletionSource.Task;
         }
 
         private void FinishWithResultAndInvokeNext<T>(TaskCompletionSource<T> source, T result)
@@ -143,9 +143,9 @@ namespace LansaVan.Core.External.Tools.Queue
 
             executing = true;
 
-            if (hightPriorityTaskQueue.Count > 0)
+            if (highPriorityTaskQueue.Count > 0)
             {
-                hightPriorityTaskQueue.Dequeue().Invoke();
+                highPriorityTaskQueue.Dequeue().Invoke();
 
                 return;
             }

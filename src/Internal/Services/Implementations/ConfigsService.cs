@@ -297,7 +297,7 @@ namespace LansaVan.Core.Internal.Services.Implementations
                     // Here the server has said not to retry, so the chain ends and the identifiers
                     // stay unchanged.
                     case IdentificationDoNotRetryResponse _:
-                        Log.Debug(this, DebugLogs.BackendIdentifiersDonNotBeRetry());
+                        Log.Debug(this, DebugLogs.BackendIdentifiersDoNotRetry());
                         break;
                     case ErrorResponse errorResponse:
                         UpdateIdentifiersManually(userId, guid, errorResponse);
