@@ -48,10 +48,10 @@ namespace LansaVan.Core.Internal.Backends
             // Path segments are appended in order after any debug segment, so the order of these
             // calls sets the URL.
             var requestBuilder = PreparePostRequestBuilder();
-            requestBuilder.AppendPathSegment("v2");
-            requestBuilder.AppendPathSegment("analytics");
-            requestBuilder.AppendPathSegment("report");
-            requestBuilder.SetQueryParameter("appId", appKey);
+            requestBuilder.AppendPathSegment(Api.API_VERSION);
+            requestBuilder.AppendPathSegment(Api.ANALYTICS_PATH_SEGMENT);
+            requestBuilder.AppendPathSegment(Api.REPORT_PATH_SEGMENT);
+            requestBuilder.SetQueryParameter(Api.APP_ID_QUERY_PARAMETER, appKey);
 
             // The package body goes through the content builder, which compresses it before
             // sending.
@@ -59,9 +59,7 @@ namespace LansaVan.Core.Internal.Backends
             requestBuilder.SetContent(content);
 
             var response = await requestBuilder.Build().Send().ConfigureAwait(false);
-            var result = jsonParser.ParseReportResponse(response);
-
-            return result;
+            return jsonParser.ParseReportResponse(response);
         }
 
         /// <summary>
@@ -71,18 +69,16 @@ namespace LansaVan.Core.Internal.Backends
         public async Task<BaseConfig> RequestConfig(string appKey, Identifiers identifiers, Versions versions)
         {
             var requestBuilder = PreparePostRequestBuilder();
-            requestBuilder.AppendPathSegment("v2");
-            requestBuilder.AppendPathSegment("analytics");
-            requestBuilder.AppendPathSegment("config");
-            requestBuilder.SetQueryParameter("appId", appKey);
+            requestBuilder.AppendPathSegment(Api.API_VERSION);
+            requestBuilder.AppendPathSegment(Api.ANALYTICS_PATH_SEGMENT);
+            requestBuilder.AppendPathSegment(Api.CONFIG_PATH_SEGMENT);
+            requestBuilder.SetQueryParameter(Api.APP_ID_QUERY_PARAMETER, appKey);
 
             var content = contentBuilder.GetContent(identifiers, versions);
             requestBuilder.SetContent(content);
 
             var response = await requestBuilder.Build().Send().ConfigureAwait(false);
-            var result = jsonParser.ParseConfigResponse(response);
-
-            return result;
+            return jsonParser.ParseConfigResponse(response);
         }
 
         /// <summary>
@@ -91,18 +87,16 @@ namespace LansaVan.Core.Internal.Backends
         public async Task<Base.BaseResponse> RequestIdentification(string appKey, int attempt, Identifiers identifiers)
         {
             var requestBuilder = PreparePostRequestBuilder();
-            requestBuilder.AppendPathSegment("v2");
-            requestBuilder.AppendPathSegment("analytics");
-            requestBuilder.AppendPathSegment("identification");
-            requestBuilder.SetQueryParameter("appId", appKey);
+            requestBuilder.AppendPathSegment(Api.API_VERSION);
+            requestBuilder.AppendPathSegment(Api.ANALYTICS_PATH_SEGMENT);
+            requestBuilder.AppendPathSegment(Api.IDENTIFICATION_PATH_SEGMENT);
+            requestBuilder.SetQueryParameter(Api.APP_ID_QUERY_PARAMETER, appKey);
 
             var content = contentBuilder.GetContent(attempt, identifiers);
             requestBuilder.SetContent(content);
 
             var response = await requestBuilder.Build().Send().ConfigureAwait(false);
-            var result = jsonParser.ParseIdentificationResponse(response);
-
-            return result;
+            return jsonParser.ParseIdentificationResponse(response);
         }
 
         /// <summary>
@@ -117,10 +111,10 @@ namespace LansaVan.Core.Internal.Backends
             Ensure.ArgumentNotNullOrEmpty(deviceId, nameof(deviceId));
 
             var requestBuilder = PreparePostRequestBuilder();
-            requestBuilder.AppendPathSegment("v2");
+            requestBuilder.AppendPathSegment(Api.API_VERSION);
             // A segment holding a slash yields two path levels, so this targets v2/verify/payment.
-            requestBuilder.AppendPathSegment("verify/payment");
-            requestBuilder.SetQueryParameter("appId", applicationId);
+            requestBuilder.AppendPathSegment(Api.ReceiptValidation.ENDPOINT);
+            requestBuilder.SetQueryParameter(Api.ReceiptValidation.PARAMETER_APP_ID, applicationId);
 
             var content = contentBuilder.CreateReceiptValidationRequestContent(receipt, certificate, deviceId);
             requestBuilder.SetContent(content);
@@ -138,10 +132,10 @@ namespace LansaVan.Core.Internal.Backends
         {
             Ensure.ArgumentNotNullOrEmpty(certificateId, nameof(certificateId));
 
-            var requestBuilder = network.Get(string.IsNullOrEmpty(Api.DebugUrlRoot) ? "https://go.microsoft.com" : Api.DebugUrlRoot);
-            requestBuilder.AppendPathSegment("fwlink");
-            requestBuilder.SetQueryParameter("LinkId", "246509");
-            requestBuilder.SetQueryParameter("cid", certificateId);
+            var requestBuilder = network.Get(string.IsNullOrEmpty(Api.DebugUrlRoot) ? Api.Certificate.DOMAIN : Api.DebugUrlRoot);
+            requestBuilder.AppendPathSegment(Api.Certificate.FWLINK_PATH_SEGMENT);
+            requestBuilder.SetQueryParameter(Api.Certificate.LINK_ID_QUERY_PARAMETER_KEY, Api.Certificate.LINK_ID_QUERY_PARAMETER_VALUE);
+            requestBuilder.SetQueryParameter(Api.Certificate.CERTIFICATE_ID_QUERY_PARAMETER_KEY, certificateId);
 
             var response = await requestBuilder.Build().Send().ConfigureAwait(false);
 
@@ -158,17 +152,15 @@ namespace LansaVan.Core.Internal.Backends
             Ensure.ArgumentNotNull(versions, nameof(versions));
 
             var requestBuilder = PreparePostRequestBuilder();
-            requestBuilder.AppendPathSegment("v2");
-            requestBuilder.AppendPathSegment("remoteconfig/experiments");
-            requestBuilder.SetQueryParameter("appId", appKey);
+            requestBuilder.AppendPathSegment(Api.API_VERSION);
+            requestBuilder.AppendPathSegment(Api.ABTests.CONFIG_ENDPOINT);
+            requestBuilder.SetQueryParameter(Api.APP_ID_QUERY_PARAMETER, appKey);
 
             var content = contentBuilder.CreateABTestsConfigRequestContent(identifiers, versions);
             requestBuilder.SetContent(content);
 
             var response = await requestBuilder.Build().Send().ConfigureAwait(false);
-            var result = jsonParser.ParseGenericResponse<Json.ABTests.ABTestsRemoteConfigJson>(response);
-
-            return result;
+            return jsonParser.ParseGenericResponse<Json.ABTests.ABTestsRemoteConfigJson>(response);
         }
 
         /// <summary>
@@ -182,17 +174,15 @@ namespace LansaVan.Core.Internal.Backends
             Ensure.ArgumentNotNullOrEmpty(suitableExperiments, nameof(suitableExperiments));
 
             var requestBuilder = PreparePostRequestBuilder();
-            requestBuilder.AppendPathSegment("v2");
-            requestBuilder.AppendPathSegment("remoteconfig/offer");
-            requestBuilder.SetQueryParameter("appId", appKey);
+            requestBuilder.AppendPathSegment(Api.API_VERSION);
+            requestBuilder.AppendPathSegment(Api.ABTests.OFFER_ENDPOINT);
+            requestBuilder.SetQueryParameter(Api.APP_ID_QUERY_PARAMETER, appKey);
 
             var content = contentBuilder.CreateABTestsInvolvedExperimentsRequestContent(identifiers, suitableExperiments);
             requestBuilder.SetContent(content);
 
             var response = await requestBuilder.Build().Send().ConfigureAwait(false);
-            var result = jsonParser.ParseGenericResponse<Json.ABTestsInvolvedExperimentsJson>(response);
-
-            return result;
+            return jsonParser.ParseGenericResponse<Json.ABTestsInvolvedExperimentsJson>(response);
         }
 
         /// <summary>
