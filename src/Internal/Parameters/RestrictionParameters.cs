@@ -5,6 +5,6 @@ namespace LansaVan.Core.Internal.Parameters
     /// </summary>
     internal static class RestrictionParameters
     {
-        public static long CustomEventParametersMaxCount = 20;
+        public static long CustomEventParametersMaxCount = ConfigurationParameters.DEFAULT_CUSTOM_EVENT_PARAMETERS_MAX_COUNT;
     }
 }

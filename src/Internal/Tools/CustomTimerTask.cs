@@ -1,6 +1,5 @@
 using System.Timers;
 using LansaVan.Core.External.Tools;
-using Timer = System.Timers.Timer;
 
 namespace LansaVan.Core.Internal.Tools
 {
@@ -11,7 +10,7 @@ namespace LansaVan.Core.Internal.Tools
     class CustomTimerTask : ICustomTimerTask
     {
         private double delayInSeconds;
-        private long? startTimetamp;
+        private long? startTimestamp;
         private Timer timer;
         private System.Action task;
         private readonly object lockObject = new object();
@@ -40,9 +39,9 @@ namespace LansaVan.Core.Internal.Tools
         /// </summary>
         public bool IsTimeoutValid()
         {
-            if(startTimetamp is null)
+            if(startTimestamp is null)
                 return false;
-            return (Time.GetTimestampInMilliseconds() - startTimetamp.Value) < delayInSeconds * 1000;
+            return (Time.GetTimestampInMilliseconds() - startTimestamp.Value) < delayInSeconds * 1000;
         }
         
         public void LaunchTask(System.Action task)
@@ -61,7 +60,7 @@ namespace LansaVan.Core.Internal.Tools
                 timer.AutoReset = false;
                 timer.Elapsed += OnTimerElapsed;
                 timer.Enabled = true;
-                startTimetamp = Time.GetTimestampInMilliseconds();
+                startTimestamp = Time.GetTimestampInMilliseconds();
             }
         }
         

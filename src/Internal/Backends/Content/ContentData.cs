@@ -57,9 +57,7 @@ namespace LansaVan.Core.Internal.Backends.Content
 
 			try
 			{
-                byte[] compressedData = compressor.Compress(data, COMPRESSION_LEVEL);
-
-                data = compressedData;
+                data = compressor.Compress(data, COMPRESSION_LEVEL);
                 contentType = CONTENT_ZSTD_TYPE_HEADER;
             }
 			catch (Exception ex)

@@ -15,6 +15,7 @@ using LansaVan.Core.Internal.Backends.Responses.Report;
 using LansaVan.Core.Internal.Backends.Responses.ReceiptValidation;
 using LansaVan.Core.Internal.Logs;
 using LansaVan.Core.Internal.Networks;
+using LansaVan.Core.Internal.Parameters;
 
 namespace LansaVan.Core.Internal.Backends.Json
 {
@@ -139,11 +140,10 @@ namespace LansaVan.Core.Internal.Backends.Json
                 var numberOfCurrencies = responseJson.GetValue<long?>(NUMBER_OF_CURRENCIES);
                 var userCardKeyCount = responseJson.GetValue<long?>(USER_CARD_KEY_COUNT);
 
-                // Missing numberOfCurrencies defaults to 1000 and missing userCardKeyCount to 60.
                 return new ResultConfig(timerForRequest, countForRequest, eventParamsCount,
                                         sessionTimeout, lansavanIdTimeout, serverTime, aliveTimeout, currencyAggregationTimeout, 
-                    !numberOfCurrencies.HasValue ? 1000 : numberOfCurrencies.Value,
-                    !userCardKeyCount.HasValue ? 60 : userCardKeyCount.Value, 
+                    !numberOfCurrencies.HasValue ? ConfigurationParameters.DEFAULT_NUMBER_OF_CURRENCIES : numberOfCurrencies.Value,
+                    !userCardKeyCount.HasValue ? ConfigurationParameters.DEFAULT_USER_CARD_KEY_COUNT : userCardKeyCount.Value, 
                     excludeEvents, userCounting, responseString, userPropertiesJson);
             }
             catch (Exception ex)

@@ -6,7 +6,6 @@ using LansaVan.Core.Internal.Domain.Constants.ABTests;
 using LansaVan.Core.Internal.Logs;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Log = LansaVan.Core.Internal.Logs.Log;
 
 namespace LansaVan.Core.Internal.Backends.Json.ABTests
 {
@@ -127,9 +126,9 @@ namespace LansaVan.Core.Internal.Backends.Json.ABTests
                         // A bare boolean under a path key is rewritten as {KeyBoolean: value} and
                         // recursed. That way it gets the same path handling as a nested object.
                         case JTokenType.Boolean:
-                            var nullTokenConditionJObject = new JObject();
-                            nullTokenConditionJObject.Add(ABTestsExperimentConditionsKeys.KeyBoolean.GetKey(), keyValue.Value.Value<bool>());
-                            conditions.AddRange(GetConditions(eventCode, nullTokenConditionJObject, keyValue.Name));
+                            var booleanConditionJObject = new JObject();
+                            booleanConditionJObject.Add(ABTestsExperimentConditionsKeys.KeyBoolean.GetKey(), keyValue.Value.Value<bool>());
+                            conditions.AddRange(GetConditions(eventCode, booleanConditionJObject, keyValue.Name));
                             break;
                         // Numbers, strings, arrays and nulls under non-key names are ignored.
                         default:
