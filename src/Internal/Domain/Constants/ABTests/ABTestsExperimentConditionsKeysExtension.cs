@@ -8,61 +8,61 @@ namespace LansaVan.Core.Internal.Domain.Constants.ABTests
         /// Matching is exact and case-sensitive. For example, "in" or "NOT  IN" with two spaces
         /// fails to parse.
         /// </summary>
-        public static bool TryParse(string value, out ABTestsExperimentConditionsKeys reuslt)
+        public static bool TryParse(string value, out ABTestsExperimentConditionsKeys result)
         {
             switch (value)
             {
                 case "IN":
                 {
-                    reuslt = ABTestsExperimentConditionsKeys.KeyIn;
+                    result = ABTestsExperimentConditionsKeys.KeyIn;
                     return true;
                 }
 
                 case "NOT IN":
                 {
-                    reuslt = ABTestsExperimentConditionsKeys.KeyNotIn;
+                    result = ABTestsExperimentConditionsKeys.KeyNotIn;
                     return true;
                 }
 
                 case "<":
                 {
-                    reuslt = ABTestsExperimentConditionsKeys.KeyLess;
+                    result = ABTestsExperimentConditionsKeys.KeyLess;
                     return true;
                 }
 
                 case ">":
                 {
-                    reuslt = ABTestsExperimentConditionsKeys.KeyMore;
+                    result = ABTestsExperimentConditionsKeys.KeyMore;
                     return true;
                 }
 
                 case "==":
                 {
-                    reuslt = ABTestsExperimentConditionsKeys.KeyEquals;
+                    result = ABTestsExperimentConditionsKeys.KeyEquals;
                     return true;
                 }
 
                 case "!=":
                 {
-                    reuslt = ABTestsExperimentConditionsKeys.KeyNotEquals;
+                    result = ABTestsExperimentConditionsKeys.KeyNotEquals;
                     return true;
                 }
 
                 case ">=":
                 {
-                    reuslt = ABTestsExperimentConditionsKeys.KeyMoreOrEquals;
+                    result = ABTestsExperimentConditionsKeys.KeyMoreOrEquals;
                     return true;
                 }
 
                 case "<=":
                 {
-                    reuslt = ABTestsExperimentConditionsKeys.KeyLessOrEquals;
+                    result = ABTestsExperimentConditionsKeys.KeyLessOrEquals;
                     return true;
                 }
 
                 case "boolean":
                 {
-                    reuslt = ABTestsExperimentConditionsKeys.KeyBoolean;
+                    result = ABTestsExperimentConditionsKeys.KeyBoolean;
                     return true;
                 }
 
@@ -70,7 +70,7 @@ namespace LansaVan.Core.Internal.Domain.Constants.ABTests
                 {
                     // When parsing fails, the out value is KeyIn, a real operator, so ignoring the
                     // false return would silently treat the input as IN.
-                    reuslt = ABTestsExperimentConditionsKeys.KeyIn;
+                    result = ABTestsExperimentConditionsKeys.KeyIn;
                     return false;
                 }
             }

@@ -16,7 +16,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events {
 		private readonly string placement;
 		private readonly string unit;
 		private readonly string inProgress;
-		private readonly string code = "adrv";
+		private readonly string code = EventsConstants.AD_IMPRESSION;
 		private readonly string source = "sdk";
 
 		public AdImpressionEventEntity(long sessionId, string network, double revenue, string placement, string unit, string inProgress) {
@@ -68,8 +68,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events {
 			str.AppendIfNotNullOrEmpty(source, "\t source: " + source + EventParametersConstants.NewLineSymbol);
 			str.AppendIfNotNullOrEmpty(placement, "\t placement: " + placement + EventParametersConstants.NewLineSymbol);
 			str.AppendIfNotNullOrEmpty(unit, "\t unit: " + unit + EventParametersConstants.NewLineSymbol);
-			var outString = str.ToString().RemoveNewLineSymbolFromEnd();
-			return outString;
+			return str.ToString().RemoveNewLineSymbolFromEnd();
 		}
 	}
 }

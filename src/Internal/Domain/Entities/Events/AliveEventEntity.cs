@@ -10,7 +10,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events {
 	internal class AliveEventEntity : IEventEntity {
 		private readonly long timestamp;
 		private readonly long sessionId;
-		private readonly string code = "al";
+		private readonly string code = EventsConstants.ALIVE;
 
 		public AliveEventEntity(long sessionId) {
 			timestamp = Time.GetTimestampInMilliseconds();
@@ -38,8 +38,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events {
 			str.Append("\t code: " + code + EventParametersConstants.NewLineSymbol);
 			str.Append($"\t timestamp: {timestamp}" + EventParametersConstants.NewLineSymbol);
 			str.Append($"\t sessionId: {sessionId}" + EventParametersConstants.NewLineSymbol);
-			var outString = str.ToString().RemoveNewLineSymbolFromEnd();
-			return outString;
+			return str.ToString().RemoveNewLineSymbolFromEnd();
 		}
 	}
 }

@@ -13,7 +13,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events {
 		private readonly long sessionId;
 		private readonly long level;
 		private readonly bool cheater;
-		private readonly string code = "ch";
+		private readonly string code = EventsConstants.CHEATER;
 
 		public CheaterEventEntity(long sessionId, long level, bool cheater) {
 			timestamp = Time.GetTimestampInMilliseconds();
@@ -47,8 +47,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events {
 			str.Append($"\t sessionId: {sessionId}" + EventParametersConstants.NewLineSymbol);
 			str.Append($"\t level: {level}" + EventParametersConstants.NewLineSymbol);
 			str.Append($"\t cheater: {cheater}" + EventParametersConstants.NewLineSymbol);
-			var outString = str.ToString().RemoveNewLineSymbolFromEnd();
-			return outString;
+			return str.ToString().RemoveNewLineSymbolFromEnd();
 		}
 	}
 }

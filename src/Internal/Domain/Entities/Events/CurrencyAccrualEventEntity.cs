@@ -16,7 +16,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events {
 		private readonly long sessionId;
 		private readonly IReadOnlyDictionary<string, IReadOnlyDictionary<string, long>> bought;
 		private readonly IReadOnlyDictionary<string, IReadOnlyDictionary<string, long>> earned;
-		private readonly string code = "ca";
+		private readonly string code = EventsConstants.CURRENCY_ACCRUAL;
 
 		/// <summary>
 		/// Unlike the other records, the timestamp comes from the caller and is not taken here.
@@ -108,8 +108,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events {
 					str.AppendLine(string.Join(EventParametersConstants.NewLineSymbol, strings1));
 				}
 			}
-			var outString = str.ToString().RemoveNewLineSymbolFromEnd();
-			return outString;
+			return str.ToString().RemoveNewLineSymbolFromEnd();
 		}
 	}
 }

@@ -16,7 +16,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events {
 		private readonly long sessionId;
 		private readonly long level;
 		private readonly IReadOnlyDictionary<string, long> balance;
-		private readonly string code = "cb";
+		private readonly string code = EventsConstants.CURRENT_BALANCE;
 
 		public CurrentBalanceEventEntity(long sessionId, long level, IReadOnlyDictionary<string, long> balance) {
 			Ensure.ArgumentNotNull(balance, nameof(balance));
@@ -62,8 +62,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events {
 				var strings = balance.Select(x => $"\t\t resource: {x.Key} amount: {x.Value}").ToArray();
 				str.AppendLine(string.Join(EventParametersConstants.NewLineSymbol, strings));
 			}
-			var outString = str.ToString().RemoveNewLineSymbolFromEnd();
-			return outString;
+			return str.ToString().RemoveNewLineSymbolFromEnd();
 		}
 
 	}

@@ -18,7 +18,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events {
 		private readonly string name;
 		private readonly IReadOnlyDictionary<string, object> parameters;
 		private readonly string inProgress;
-		private readonly string code = "ce";
+		private readonly string code = EventsConstants.CUSTOM_EVENT;
 
 		public CustomEventEntity(long level, long sessionId, string name, IReadOnlyDictionary<string, object> parameters, string inProgress) {
 			timestamp = Time.GetTimestampInMilliseconds();
@@ -67,8 +67,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events {
 				str.AppendLine(string.Join(EventParametersConstants.NewLineSymbol, strings));
 			}
 			str.AppendIfNotNullOrEmpty(inProgress, "\t inProgress: " + inProgress + EventParametersConstants.NewLineSymbol);
-			var outString = str.ToString().RemoveNewLineSymbolFromEnd();
-			return outString;
+			return str.ToString().RemoveNewLineSymbolFromEnd();
 		}
 	}
 }

@@ -23,7 +23,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events {
 		private readonly string uuid;
 		private readonly string inProgress;
 		private readonly int deviceType;
-		private readonly string code = "di";
+		private readonly string code = EventsConstants.DEVICE_INFO;
 
 		/// <summary>
 		/// deviceType and timeZoneOffset are plain ints. isLimitAdTrackingEnabled is nullable, so
@@ -99,8 +99,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events {
 			str.AppendIfNotNullOrEmpty(uuid, "\t uuid: " + uuid + EventParametersConstants.NewLineSymbol);
 			str.AppendIfNotNullOrEmpty(inProgress, "\t inProgress: " + inProgress + EventParametersConstants.NewLineSymbol);
 			str.AppendIfNotDefault((long)deviceType, $"\t deviceType: {deviceType}" + EventParametersConstants.NewLineSymbol);
-			var outString = str.ToString().RemoveNewLineSymbolFromEnd();
-			return outString;
+			return str.ToString().RemoveNewLineSymbolFromEnd();
 		}
 	}
 }

@@ -20,7 +20,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events {
 		private readonly IReadOnlyDictionary<string, long> earned;
 		private readonly IReadOnlyDictionary<string, long> bought;
 		private readonly string inProgress;
-		private readonly string code = "lu";
+		private readonly string code = EventsConstants.LEVEL_UP;
 
 		public LevelUpEventEntity(long level, long sessionId, IReadOnlyDictionary<string, long> balance,
 			IReadOnlyDictionary<string, long> spent, IReadOnlyDictionary<string, long> earned, IReadOnlyDictionary<string, long> bought, string inProgress) {
@@ -119,8 +119,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events {
 			// inProgress follows the last map block directly. Its own separator is the one that
 			// the final trim removes.
 			str.AppendIfNotNullOrEmpty(inProgress, "\t inProgress: " + inProgress + EventParametersConstants.NewLineSymbol);
-			var outString = str.ToString().RemoveNewLineSymbolFromEnd();
-			return outString;
+			return str.ToString().RemoveNewLineSymbolFromEnd();
 		}
 	}
 }

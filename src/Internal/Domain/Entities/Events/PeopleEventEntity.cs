@@ -18,7 +18,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events
         private readonly long sessionId;
         private readonly IReadOnlyDictionary<string, object> parameters;
         private readonly string inProgress;
-		private readonly string code = "pl";
+		private readonly string code = EventsConstants.PEOPLE_EVENT;
 
         public PeopleEventEntity(long level, long sessionId, IReadOnlyDictionary<string, object> parameters, string inProgress)
         {

@@ -21,7 +21,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events
 		private readonly int? difficulty;
 		private readonly bool success;
 		private readonly long duration;
-		private readonly string code = "pe";
+		private readonly string code = EventsConstants.PROGRESSION_EVENT;
 		private readonly IReadOnlyDictionary<string, long> spent;
 		private readonly IReadOnlyDictionary<string, long> earned;
 

@@ -15,7 +15,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events
 		private readonly long pushId;
 		private readonly string buttonId;
 		private readonly string inProgress;
-		private readonly string code = "po";
+		private readonly string code = EventsConstants.PUSH_OPENED;
 
         public PushOpenedEventEntity(long sessionId, long pushId, string buttonId, string inProgress)
         {

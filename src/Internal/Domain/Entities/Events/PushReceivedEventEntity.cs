@@ -15,7 +15,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events
         private readonly long sessionId;
         private readonly long pushId;
         private readonly string inProgress;
-		private readonly string code = "pr";
+		private readonly string code = EventsConstants.PUSH_RECEIVED;
 
         public PushReceivedEventEntity(long sessionId, long pushId, string inProgress)
         {

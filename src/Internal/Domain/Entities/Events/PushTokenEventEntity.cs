@@ -15,7 +15,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events
 		private readonly bool isAllowed;
 		private readonly string token;
 		private readonly string inProgress;
-		private readonly string code = "pt";
+		private readonly string code = EventsConstants.PUSH_TOKEN;
 
         public PushTokenEventEntity(long sessionId, bool isAllowed, string token, string inProgress)
 		{

@@ -18,7 +18,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events
 		private readonly string productId;
 		private readonly string currencyCode;
 		private readonly string inProgress;
-		private readonly string code = "rp";
+		private readonly string code = EventsConstants.REAL_CURRENCY_PAYMENT;
 
 		public RealCurrencyPaymentEventEntity(long level, long sessionId, double price, string orderId, string productId, string currencyCode, string inProgress)
 		{

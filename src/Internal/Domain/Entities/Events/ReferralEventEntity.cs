@@ -18,7 +18,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events
 		private readonly string medium;
 		private readonly string term;
 		private readonly string inProgress;
-		private readonly string code = "rf";
+		private readonly string code = EventsConstants.REFERRAL;
 
 		public ReferralEventEntity(long sessionId, string source, string campaign, string content, string medium, string term, string inProgress)
 		{

@@ -14,7 +14,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events
 		private readonly long sessionId;
 		private readonly long level;
 		private readonly string inProgress;
-		private readonly string code = "ss";
+		private readonly string code = EventsConstants.SESSION_START;
 
 		public SessionStartEventEntity(long sessionId, long level, string inProgress)
 		{

@@ -15,7 +15,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events
 		private readonly long level;
 		private readonly string socialNetwork;
 		private readonly string inProgress;
-		private readonly string code = "sc";
+		private readonly string code = EventsConstants.SOCIAL_NETWORK_CONNECT;
 
 		public SocialConnectEventEntity(long sessionId, long level, string socialNetwork, string inProgress)
 		{

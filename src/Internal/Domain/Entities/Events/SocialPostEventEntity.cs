@@ -16,7 +16,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events
 		private readonly string socialNetwork;
 		private readonly string postReason;
 		private readonly string inProgress;
-		private readonly string code = "sp";
+		private readonly string code = EventsConstants.SOCIAL_NETWORK_POST;
 
 		public SocialPostEventEntity(long sessionId, long level, string socialNetwork, string postReason, string inProgress)
 		{

@@ -15,7 +15,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events
 		private readonly long sessionId;
 		private readonly long level;
 		private readonly bool tester;
-		private readonly string code = "tstr";
+		private readonly string code = EventsConstants.TESTER;
 
 		public TesterEventEntity(long sessionId, long level, bool tester)
 		{

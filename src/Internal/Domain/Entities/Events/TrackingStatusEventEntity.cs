@@ -14,7 +14,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events
 		private readonly long timestamp;
 		private readonly bool trackingAllowed;
 		private readonly string inProgress;
-		private readonly string code = "ts";
+		private readonly string code = EventsConstants.TRACKING_STATUS;
 
 		public TrackingStatusEventEntity(bool trackingAllowed, string inProgress)
 		{

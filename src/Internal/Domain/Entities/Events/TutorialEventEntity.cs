@@ -17,7 +17,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events
         private readonly long step;
         private readonly string inProgress;
 
-        private readonly string code = "tr";
+        private readonly string code = EventsConstants.TUTORIAL;
 
         public TutorialEventEntity(long level, long sessionId, long step, string inProgress)
         {

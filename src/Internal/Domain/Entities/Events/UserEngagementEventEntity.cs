@@ -17,7 +17,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events
         private readonly long sessionId;
         private readonly string inProgress;
 
-        private readonly string code = "ue";
+        private readonly string code = EventsConstants.USER_ENGAGEMENT;
 
         public UserEngagementEventEntity(long level, long length, long sessionId, string inProgress)
         {

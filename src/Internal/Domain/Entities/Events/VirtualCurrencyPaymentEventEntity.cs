@@ -22,7 +22,7 @@ namespace LansaVan.Core.Internal.Domain.Entities.Events
         private readonly IReadOnlyDictionary<string, int> purchasePrice;
         private readonly string inProgress;
 
-        private readonly string code = "vp";
+        private readonly string code = EventsConstants.VIRTUAL_CURRENCY_PAYMENT;
 
         public VirtualCurrencyPaymentEventEntity(long level,
                                                  long sessionId,
