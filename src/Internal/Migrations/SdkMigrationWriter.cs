@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using LansaVan.Core.External.Tools;
 using LansaVan.Core.Internal.Logs;
+using LansaVan.Core.Internal.Parameters;
 using LansaVan.Core.Internal.Storages;
 using LansaVan.Core.Internal.Storages.Entries;
 
@@ -102,18 +103,18 @@ namespace LansaVan.Core.Internal.Migrations
             {
                 ApplicationId = projectId,
                 TrackingAvailable = !deviceMigrationData.TrackingDisabled,
-                CountForRequest = 10,
+                CountForRequest = ConfigurationParameters.DEFAULT_COUNT_EVENTS_FOR_REQUEST,
 
-                SessionTimeout = 60 * 1000 * 10, // 10 min
-                LansaVanIdTimeout = (long) TimeSpan.FromDays(1).TotalMilliseconds, // one day in ms
-                AliveTimeout = 60 * 1000 * 5, // 5 min
-                CurrencyAggregationTimeout = 1000 * 60 * 6, // 6 min
-                NumberOfCurrencies = 1000,
-                UserCardKeysCount = 60,
-                EventParamsCount = 20,
-                TimeForRequest = 150 * 1000, // 150 sec
-                IsUserCounting = true,
-                ServerTime = 0
+                SessionTimeout = ConfigurationParameters.DEFAULT_SESSION_TIMEOUT,
+                LansaVanIdTimeout = ConfigurationParameters.DEFAULT_LANSAVAN_ID_TIMEOUT,
+                AliveTimeout = ConfigurationParameters.DEFAULT_ALIVE_TIMEOUT,
+                CurrencyAggregationTimeout = ConfigurationParameters.DEFAULT_CURRENCY_AGGREGATION_TIMEOUT,
+                NumberOfCurrencies = ConfigurationParameters.DEFAULT_NUMBER_OF_CURRENCIES,
+                UserCardKeysCount = ConfigurationParameters.DEFAULT_USER_CARD_KEY_COUNT,
+                EventParamsCount = ConfigurationParameters.DEFAULT_CUSTOM_EVENT_PARAMETERS_MAX_COUNT,
+                TimeForRequest = ConfigurationParameters.DEFAULT_REQUEST_TIMEOUT,
+                IsUserCounting = ConfigurationParameters.DEFAULT_IS_USER_COUNTING,
+                ServerTime = ConfigurationParameters.DEFAULT_SERVER_TIME
             };
             // Added before the payment marks and users, which take projectEntry.Id as their
             // ProjectId.
@@ -142,8 +143,8 @@ namespace LansaVan.Core.Internal.Migrations
                     PreviousCrossPlatformId = userMigrationData.PrevUserId,
                     Level = userMigrationData.Level,
 
-                    LastBackground = 0l,
-                    LastForeground = 0l,
+                    LastBackground = 0L,
+                    LastForeground = 0L,
                     IsLevelResourcesSuspended = false,
                     SessionId = 0,
                     LansavanId = 0,
