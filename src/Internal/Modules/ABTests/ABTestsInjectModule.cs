@@ -3,6 +3,7 @@ using LansaVan.Core.Internal.Services.ABTests;
 using LansaVan.Core.Internal.Services.Base;
 using LansaVan.Core.Internal.Services.Implementations;
 using LansaVan.Core.Internal.Restrictions;
+using LansaVan.Core.External;
 using LansaVan.Core.External.Modules.ABTests;
 using LansaVan.Core.External.Tools.Inject;
 using LansaVan.Core.External.Tools.Inject.Syntax;
@@ -32,14 +33,12 @@ namespace LansaVan.Core.Internal.Modules.ABTests
                 var abTestsTasksService = kernel.Get<IABTestsTasksService>();
                 var activityService = kernel.Get<IActivityService>();
                 var userService = kernel.Get<IUserService>();
-                var projectSevice = kernel.Get<IProjectService>();
-                var reportSevice = kernel.Get<IReportService>();
+                var projectService = kernel.Get<IProjectService>();
+                var reportService = kernel.Get<IReportService>();
                 var deviceService = kernel.Get<IDeviceService>();
                 var peopleService = kernel.Get<IPeopleService>();
                 var stateService = kernel.Get<IStateService>();
-                // The main task queue is bound under this string key, so a rename on either side
-                // breaks resolution here.
-                var queue = kernel.Get<ITaskQueue>("MAIN_QUEUE_INJECT_KEY");
+                var queue = kernel.Get<ITaskQueue>(CoreInjectIdentifiers.MAIN_QUEUE_INJECT_KEY);
                 var validator = kernel.Get<IValidator>();
                 var bounder = kernel.Get<IBounder>();
 
@@ -57,8 +56,8 @@ namespace LansaVan.Core.Internal.Modules.ABTests
                         abTestsTasksService,
                         activityService,
                         userService,
-                        projectSevice,
-                        reportSevice,
+                        projectService,
+                        reportService,
                         deviceService,
                         peopleService,
                         stateService,

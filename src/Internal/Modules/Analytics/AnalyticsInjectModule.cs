@@ -1,3 +1,4 @@
+using LansaVan.Core.External;
 using LansaVan.Core.External.Modules.ABTests;
 using LansaVan.Core.External.Modules.Analytics;
 using LansaVan.Core.External.Tools.Inject;
@@ -30,7 +31,7 @@ namespace LansaVan.Core.Internal.Modules.Analytics
                 {
                     // Calls enter through the queue module, which gets the main queue so analytics
                     // runs in order with other SDK work.
-                    var mainTaskQueue = kernel.Get<ITaskQueue>("MAIN_QUEUE_INJECT_KEY");
+                    var mainTaskQueue = kernel.Get<ITaskQueue>(CoreInjectIdentifiers.MAIN_QUEUE_INJECT_KEY);
 
                     return new QueueAnalyticsModule(
                         kernel.Get<IRestrictionAnalyticsModule>(),

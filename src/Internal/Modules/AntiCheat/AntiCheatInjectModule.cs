@@ -1,3 +1,4 @@
+using LansaVan.Core.External;
 using LansaVan.Core.External.Modules.AntiCheat;
 using LansaVan.Core.External.Tools.Inject;
 using LansaVan.Core.External.Tools.Inject.Syntax;
@@ -17,7 +18,7 @@ namespace LansaVan.Core.Internal.Modules.AntiCheat
             Bind<IAntiCheatModule>()
                 .To<AntiCheatModule>(kernel => new AntiCheatModule(
                     kernel.Get<Managers.IStateManager>(),
-                    kernel.Get<ITaskQueue>("MAIN_QUEUE_INJECT_KEY"),
+                    kernel.Get<ITaskQueue>(CoreInjectIdentifiers.MAIN_QUEUE_INJECT_KEY),
                     kernel.Get<Backends.IBackend>()))
                 .InSingletonScope();
         #endregion

@@ -1,3 +1,4 @@
+using LansaVan.Core.External;
 using LansaVan.Core.External.Modules.Manage;
 using LansaVan.Core.External.Tools.Inject;
 using LansaVan.Core.External.Tools.Inject.Syntax;
@@ -11,12 +12,12 @@ namespace LansaVan.Core.Internal.Modules.Manage
 
         /// <summary>
         /// Binds one shared ManageModule that runs its debug setters and getters on the queue
-        /// registered under "MAIN_QUEUE_INJECT_KEY".
+        /// registered under CoreInjectIdentifiers.MAIN_QUEUE_INJECT_KEY.
         /// </summary>
         public override void Load() =>
             Bind<IManageModule>()
                 .To<ManageModule>(kernel => new ManageModule(
-                    kernel.Get<ITaskQueue>("MAIN_QUEUE_INJECT_KEY")))
+                    kernel.Get<ITaskQueue>(CoreInjectIdentifiers.MAIN_QUEUE_INJECT_KEY)))
                 .InSingletonScope();
         #endregion
     }

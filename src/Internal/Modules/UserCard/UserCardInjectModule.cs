@@ -1,3 +1,4 @@
+using LansaVan.Core.External;
 using LansaVan.Core.External.Tools.Inject;
 using LansaVan.Core.External.Tools.Inject.Syntax;
 using LansaVan.Core.External.Modules.UserCard;
@@ -24,7 +25,7 @@ namespace LansaVan.Core.Internal.Modules.UserCard
                 {
                     // The public module runs on the shared main queue resolved by this key, so
                     // user card calls keep their order relative to other work on that queue.
-                    var taskQueue = kernel.Get<ITaskQueue>("MAIN_QUEUE_INJECT_KEY");
+                    var taskQueue = kernel.Get<ITaskQueue>(CoreInjectIdentifiers.MAIN_QUEUE_INJECT_KEY);
                     var restriction = kernel.Get<IRestrictionUserCardModule>();
 
                     return new QueueUserCardModule(restriction, taskQueue);
