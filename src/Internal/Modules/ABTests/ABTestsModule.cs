@@ -243,17 +243,17 @@ namespace LansaVan.Core.Internal.Modules.ABTests
         public async Task ResetConfig() => await mainTaskQueue.EnqueueWithCallback(() =>
         {
             ABTestsExperimentMarkerEntity experimentMarker = involvedExperimentsService.TryLoadExperimentMarker();
-            long[] suitablesExperiment = suitableExperimentsService.GetSuitableExperiments();
+            long[] suitableExperiments = suitableExperimentsService.GetSuitableExperiments();
 
             if (experimentMarker != null)
             {
                 StopAndRestart(experimentMarker.Id);
                 Log.Warning(this, $"[A/B-Test Module] Involved experiment {experimentMarker.Id} canceled!");
             }
-            else if (suitablesExperiment.Length != 0)
+            else if (suitableExperiments.Length != 0)
             {
-                StopAndRestart(suitablesExperiment);
-                Log.Warning(this, $"[A/B-Test Module] Offer request aborted, suitable experiments [{string.Join(", ", suitablesExperiment)}] canceled!");
+                StopAndRestart(suitableExperiments);
+                Log.Warning(this, $"[A/B-Test Module] Offer request aborted, suitable experiments [{string.Join(", ", suitableExperiments)}] canceled!");
             }
             else
                 Log.Warning(this, $"[A/B-Test Module] Unable to reset configuration, no suitable experiments found");
@@ -313,8 +313,8 @@ namespace LansaVan.Core.Internal.Modules.ABTests
             if (isABLogicStopped || involvedExperimentsService.IsMarkedExperimentFound())
                 return;
 
-            long[] suitablesExperiment = suitableExperimentsService.SearchSuitableExperiments(eventEntry);
-            if (!eventsController.IsReportSendingEnable() || suitablesExperiment.Length == 0)
+            long[] suitableExperiments = suitableExperimentsService.SearchSuitableExperiments(eventEntry);
+            if (!eventsController.IsReportSendingEnable() || suitableExperiments.Length == 0)
                 return;
 
             Log.Info(this, "[A/B-Test Module] Suitable experiment is found!");
@@ -329,7 +329,7 @@ namespace LansaVan.Core.Internal.Modules.ABTests
             // Detaching the handler keeps a second offer from starting while this one is pending.
             eventsController.EventHandler = null;
 
-            suitableExperimentsService.AddSuitableExperiments(suitablesExperiment);
+            suitableExperimentsService.AddSuitableExperiments(suitableExperiments);
 
             // Finding an experiment counts as receiving the config, so the pending receive timeout
             // becomes a Success.
@@ -448,8 +448,7 @@ namespace LansaVan.Core.Internal.Modules.ABTests
             DeviceInfo deviceInfo = deviceService.GetDeviceInfo();
             int userLevel = userService.GetUserLevel();
             IReadOnlyDictionary<string, object> parameters = peopleService.GetEntireParameters();
-            // The two middle arguments, 0 and null, go to the PeopleEventEntity constructor; their
-            // meaning is not shown here.
+            // Built with no session id and no inProgress: it only carries the card's parameters.
             PeopleEventEntity peopleEvent = new PeopleEventEntity(userLevel, 0, parameters, null);
             DisplayInfo displayInfo = await deviceService.GetDisplayInfo().ConfigureAwait(false);
             AudienceLocalData audienceLocalData = new AudienceLocalData
@@ -465,7 +464,7 @@ namespace LansaVan.Core.Internal.Modules.ABTests
         }
         #endregion
 
-        #region Actions prodives
+        #region Actions providers
 
         /// <summary>
         /// Skipped while a marker exists because the stored experiment has already reported
@@ -588,7 +587,7 @@ namespace LansaVan.Core.Internal.Modules.ABTests
             return Task.CompletedTask;
         }
 
-        private Task ConfigService_OnOfferUpdate(ABTestsInvolvedExperimentsJson involvedExperiments, ABTestsSuitableExperiment[] sutableExperiments)
+        private Task ConfigService_OnOfferUpdate(ABTestsInvolvedExperimentsJson involvedExperiments, ABTestsSuitableExperiment[] suitableExperiments)
         {
             // An empty reply is a refusal. Those ids are marked as refused in the remote config,
             // which lasts longer than the processed mark used for timeouts.
@@ -597,7 +596,7 @@ namespace LansaVan.Core.Internal.Modules.ABTests
                 Error error = new Error("[A/B-Test Module] Server refused to conduct the experiment");
                 OnRemoteConfigChange?.Invoke(ERemoteConfigChangeResult.Failure, error);
                 abTestsTasksService.ActivationTask.StopTask();
-                long[] experimentsIds = sutableExperiments.Select(x => x.Id).ToArray();
+                long[] experimentsIds = suitableExperiments.Select(x => x.Id).ToArray();
                 remoteConfigService.MarkAsRefused(experimentsIds);
                 Log.Error(this, $"[A/B-Test Module] Suitable experiments [{string.Join(", ", experimentsIds)}] marked as refused");
                 RestartSearchExperiment();
@@ -624,7 +623,7 @@ namespace LansaVan.Core.Internal.Modules.ABTests
                 double delayInSeconds = abTestsTasksService.ActivationTask.DelayInSeconds;
                 Error error = new Error($"[A/B-Test Module] Offer from lansavan not received within the allotted {delayInSeconds} seconds");
                 OnRemoteConfigChange?.Invoke(ERemoteConfigChangeResult.Failure, error);
-                long[] experimentsIds = sutableExperiments.Select(x => x.Id).ToArray();
+                long[] experimentsIds = suitableExperiments.Select(x => x.Id).ToArray();
                 suitableExperimentsService.MarkAsProcessed(experimentsIds);
                 Log.Error(this, $"[A/B-Test Module] Suitable experiments [{string.Join(", ", experimentsIds)}] marked as refused");
                 RestartSearchExperiment();

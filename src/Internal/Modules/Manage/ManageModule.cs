@@ -116,11 +116,11 @@ namespace LansaVan.Core.Internal.Modules.Manage
                 var bytesToHexString = string.Join(" ", bytes.Select(x => string.Format("{0:X2}", x)).ToArray());
                 stringBuilder.AppendLine($"\tUTF8 encoded bytes (hex): {bytesToHexString}");
 
-                var converted = Convert.ToBase64String(bytes);
-                stringBuilder.AppendLine($"\tBase64 based on UTF8 encoded bytes (converted with code): {converted}");
+                var convertedWithCode = Convert.ToBase64String(bytes);
+                stringBuilder.AppendLine($"\tBase64 based on UTF8 encoded bytes (converted with code): {convertedWithCode}");
 
-                var converted2 = Converter.ToBase64WithUTF8Encoding(value);
-                stringBuilder.AppendLine($"\tBase64 based on UTF8 encoded bytes (converted with converter): {converted2}");
+                var convertedWithConverter = Converter.ToBase64WithUTF8Encoding(value);
+                stringBuilder.AppendLine($"\tBase64 based on UTF8 encoded bytes (converted with converter): {convertedWithConverter}");
 
                 Log.Debug(this, stringBuilder.ToString());
             });

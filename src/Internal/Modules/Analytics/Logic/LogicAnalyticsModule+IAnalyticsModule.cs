@@ -9,7 +9,6 @@ using LansaVan.Core.Internal.Backends.Responses.Config;
 using LansaVan.Core.Internal.Domain.Entities;
 using LansaVan.Core.Internal.Domain.Entities.Events;
 using LansaVan.Core.Internal.Logs;
-using Time = LansaVan.Core.External.Tools.Time;
 
 namespace LansaVan.Core.Internal.Modules.Analytics.Logic
 {
@@ -820,19 +819,19 @@ namespace LansaVan.Core.Internal.Modules.Analytics.Logic
         {
             AssertInitialization(true);
 
-            var progressionEventEntity = userService.GetLocation();
+            var location = userService.GetLocation();
 
-            if (progressionEventEntity == null)
+            if (location == null)
             {
                 Log.Warning(this,
                     WarningLogs.ProgressEventCantBeFinishedBecauseStartedProgressionEventDoesNotExist());
                 return Task.CompletedTask;
             }
 
-            if (progressionEventEntity.Name != eventName)
+            if (location.Name != eventName)
             {
                 Log.Warning(this,
-                    WarningLogs.ProgressEventCantBeFinishedBecauseEventNamesDoNotMatch(progressionEventEntity.Name,
+                    WarningLogs.ProgressEventCantBeFinishedBecauseEventNamesDoNotMatch(location.Name,
                         eventName));
                 return Task.CompletedTask;
             }
@@ -846,13 +845,13 @@ namespace LansaVan.Core.Internal.Modules.Analytics.Logic
                 // ms gives 1 s.
                 var time = duration > 0
                     ? duration
-                    : Time.MillisecondsToSeconds(timestamp - progressionEventEntity.StartTimestampInMilliseconds,
+                    : Time.MillisecondsToSeconds(timestamp - location.StartTimestampInMilliseconds,
                         ERoundingType.Up);
                 var sessionId = activityService.SessionId;
                 var level = userService.GetUserLevel();
 
                 var progressEventEntity = new ProgressionEventEntity(sessionId, level, eventName,
-                    progressionEventEntity.Source, progressionEventEntity.Difficulty, successfulCompletion,
+                    location.Source, location.Difficulty, successfulCompletion,
                     time, spent, earned);
 
                 eventService.AddEvent(progressEventEntity);
@@ -1254,25 +1253,25 @@ namespace LansaVan.Core.Internal.Modules.Analytics.Logic
             {
                 if (needFullCard)
                 {
-                    var params2 = peopleService.GetEntireParameters();
-                    if (params2 != null && params2.Count > 0)
+                    var parameters = peopleService.GetEntireParameters();
+                    if (parameters != null && parameters.Count > 0)
                     {
                         // Nulls are removed and the updated set released only after the parameters
                         // were read, so the event still carries the null entries that mean
                         // deletion.
                         peopleService.RemoveNulls();
                         peopleService.ReleaseUpdated();
-                        eventService.AddEvent(new PeopleEventEntity(level, sessionId, params2, inProgress));
+                        eventService.AddEvent(new PeopleEventEntity(level, sessionId, parameters, inProgress));
                     }
                 }
                 else
                 {
-                    var params2 = peopleService.GetUpdatedParameters();
-                    if (params2 != null && params2.Count > 0)
+                    var parameters = peopleService.GetUpdatedParameters();
+                    if (parameters != null && parameters.Count > 0)
                     {
                         peopleService.RemoveNulls();
                         peopleService.ReleaseUpdated();
-                        eventService.AddEvent(new PeopleEventEntity(level, sessionId, params2, inProgress));
+                        eventService.AddEvent(new PeopleEventEntity(level, sessionId, parameters, inProgress));
                     }
                 }
             }
@@ -1337,7 +1336,7 @@ namespace LansaVan.Core.Internal.Modules.Analytics.Logic
 
         #endregion
 
-        #region AntidotText
+        #region Generated events
 
         private void TryGenerateCurrencyAccrualsEvent()
         {
@@ -1578,7 +1577,7 @@ namespace LansaVan.Core.Internal.Modules.Analytics.Logic
         {
             if (initialized && !IsInitialized)
             {
-                throw new Exception("The SDK is not initialized");
+                throw new Exception(ExceptionMessages.SdkIsNotInitialized());
             }
 
             if (!initialized && IsInitialized)

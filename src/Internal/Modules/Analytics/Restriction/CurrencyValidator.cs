@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using LansaVan.Core.Internal.Parameters;
 
 
 namespace LansaVan.Core.Internal.Modules.Analytics.Restriction
@@ -6,8 +7,8 @@ namespace LansaVan.Core.Internal.Modules.Analytics.Restriction
     internal class CurrencyValidator
     {
         /// <summary>
-        /// Initial capacity 1000 only presizes the list; it sets no limit on the count.
+        /// The default number of currencies only presizes the list; it sets no limit on the count.
         /// </summary>
-        public List<string> ValidCurrencies { get; } = new List<string>(1000);
+        public List<string> ValidCurrencies { get; } = new List<string>(ConfigurationParameters.DEFAULT_NUMBER_OF_CURRENCIES);
     }
 }
