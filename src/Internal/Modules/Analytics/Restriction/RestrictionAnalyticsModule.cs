@@ -10,6 +10,7 @@ using LansaVan.Core.External.Modules.Logging;
 using LansaVan.Core.Internal.Restrictions;
 using LansaVan.Core.Internal.Modules.Analytics.Logic;
 using LansaVan.Core.Internal.Backends.Responses.Config;
+using LansaVan.Core.Internal.Domain;
 
 namespace LansaVan.Core.Internal.Modules.Analytics.Restriction
 {
@@ -107,13 +108,13 @@ namespace LansaVan.Core.Internal.Modules.Analytics.Restriction
             // one call. Only emptiness cancels the call. An over-long value is cut to 64
             // characters and kept.
             var isNotEmpty = validator.NotNullOrEmpty(nameof(SetApplicationVersion), "The application version argument value", applicationVersion);
-            var bounderdApplicationVersion = bounder.MaxStringLength(nameof(SetApplicationVersion), "The application version argument value", applicationVersion, 64);
+            var boundedApplicationVersion = bounder.MaxStringLength(nameof(SetApplicationVersion), "The application version argument value", applicationVersion, 64);
             if (!isNotEmpty)
             {
                 NotifyThatMethodExecutionWasCanceled(nameof(SetApplicationVersion));
                 return;
             }
-            await logic.SetApplicationVersion(bounderdApplicationVersion).ConfigureAwait(false);
+            await logic.SetApplicationVersion(boundedApplicationVersion).ConfigureAwait(false);
         }
 
         public async Task<string> GetUserId()
@@ -375,10 +376,10 @@ namespace LansaVan.Core.Internal.Modules.Analytics.Restriction
                 // that become equal after this share a single entry, and the later value wins.
                 var boundedKey = bounder.DeleteNonPrintCharacters(item.Key);
                 boundedKey = bounder.MaxStringLength(nameof(CustomEvent), parameterKeyName, boundedKey, 32);
-                var paramertValueExpession = $"The value of the parameters dictionary by [{boundedKey}] key";
-                var isParameterkeyNotNullOrEmpty = validator.NotNullOrEmpty(nameof(CustomEvent), parameterKeyName, boundedKey);
-                var isValueNotNull = validator.NotNull(nameof(CustomEvent), paramertValueExpession, item.Value);
-                if (isParameterkeyNotNullOrEmpty && isValueNotNull)
+                var parameterValueExpression = $"The value of the parameters dictionary by [{boundedKey}] key";
+                var isParameterKeyNotNullOrEmpty = validator.NotNullOrEmpty(nameof(CustomEvent), parameterKeyName, boundedKey);
+                var isValueNotNull = validator.NotNull(nameof(CustomEvent), parameterValueExpression, item.Value);
+                if (isParameterKeyNotNullOrEmpty && isValueNotNull)
                 {
                     switch (item.Value)
                     {
@@ -387,14 +388,14 @@ namespace LansaVan.Core.Internal.Modules.Analytics.Restriction
                             break;
                         case long valueLong:
                             {
-                                if (!validator.InInterval(nameof(CustomEvent), paramertValueExpession, valueLong, long.MinValue, long.MaxValue))
+                                if (!validator.InInterval(nameof(CustomEvent), parameterValueExpression, valueLong, long.MinValue, long.MaxValue))
                                     continue;
                                 boundedParameters[boundedKey] = valueLong;
                             }
                             break;
                         case double valueDouble:
                             {
-                                if (!validator.InInterval(nameof(CustomEvent), paramertValueExpession, valueDouble, double.MinValue, double.MaxValue))
+                                if (!validator.InInterval(nameof(CustomEvent), parameterValueExpression, valueDouble, double.MinValue, double.MaxValue))
                                     continue;
                                 boundedParameters[boundedKey] = valueDouble;
                             }
@@ -402,9 +403,9 @@ namespace LansaVan.Core.Internal.Modules.Analytics.Restriction
                         case string valueString:
                             {
                                 var boundedValue = bounder.DeleteNonPrintCharacters(valueString);
-                                if (!validator.NotNullOrEmpty(nameof(CustomEvent), paramertValueExpession, boundedValue))
+                                if (!validator.NotNullOrEmpty(nameof(CustomEvent), parameterValueExpression, boundedValue))
                                     continue;
-                                boundedValue = bounder.MaxStringLength(nameof(CustomEvent), paramertValueExpession, boundedValue, 255);
+                                boundedValue = bounder.MaxStringLength(nameof(CustomEvent), parameterValueExpression, boundedValue, 255);
                                 boundedParameters[boundedKey] = boundedValue;
                             }
                             break;
@@ -423,7 +424,7 @@ namespace LansaVan.Core.Internal.Modules.Analytics.Restriction
             }
 
             if (!ValidateTracking(nameof(CustomEvent))
-            || !ValidateEventExcluding(nameof(CustomEvent), "ce", eventName)
+            || !ValidateEventExcluding(nameof(CustomEvent), EventsConstants.CUSTOM_EVENT, eventName)
             || !ValidateSessionActivity(nameof(CustomEvent)))
             {
                 return;
@@ -483,9 +484,8 @@ namespace LansaVan.Core.Internal.Modules.Analytics.Restriction
             eventName = bounder.DeleteNonPrintCharacters(eventName);
             var isNotEmpty = validator.NotNullOrEmpty(nameof(FinishProgressionEvent), "The event name argument value", eventName);
             var boundedEventName = bounder.MaxStringLength(nameof(FinishProgressionEvent), "The event name argument value", eventName, 40);
-            // Duration must be non-negative. It is widened to long to match the validator
-            // overload.
-            isNotEmpty = validator.InInterval(nameof(FinishProgressionEvent), "The duration parameter value", (long)duration, 0L, long.MaxValue) && isNotEmpty;
+            // Duration must be non-negative.
+            isNotEmpty = validator.InInterval(nameof(FinishProgressionEvent), "The duration parameter value", duration, 0L, long.MaxValue) && isNotEmpty;
             // Null spent or earned dictionaries are treated as empty rather than rejected. Their
             // values must be at least 1.
             if (spent == null)
@@ -560,9 +560,7 @@ namespace LansaVan.Core.Internal.Modules.Analytics.Restriction
                 return;
             }
 
-            // The call goes through IAnalyticsModule rather than ILogicAnalyticsModule. If logic
-            // does not implement that interface, the cast yields null and the call throws.
-            await (logic as IAnalyticsModule).VirtualCurrencyPayment(boundedPurchaseId, boundedPurchaseType, purchaseAmount, boundedResources).ConfigureAwait(false);
+            await logic.VirtualCurrencyPayment(boundedPurchaseId, boundedPurchaseType, purchaseAmount, boundedResources).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -580,11 +578,11 @@ namespace LansaVan.Core.Internal.Modules.Analytics.Restriction
             foreach (var item in resources)
             {
                 var validatedResourceKey = bounder.DeleteNonPrintCharacters(item.Key);
-                var keyExpession = $"The [{validatedResourceKey}] key of the {resourcesName}";
-                var valueExpession = $"The value of the {resourcesName}";
-                var isResourceKeyNotEmpty = validator.NotNullOrEmpty(method, keyExpession, validatedResourceKey);
-                var isResourceValueInInterval = validator.InInterval(method, valueExpession, item.Value, valueInterval.Item1, valueInterval.Item2);
-                var boundedResourceKey = bounder.MaxStringLength(method, keyExpession, validatedResourceKey, keyLength);
+                var keyExpression = $"The [{validatedResourceKey}] key of the {resourcesName}";
+                var valueExpression = $"The value of the {resourcesName}";
+                var isResourceKeyNotEmpty = validator.NotNullOrEmpty(method, keyExpression, validatedResourceKey);
+                var isResourceValueInInterval = validator.InInterval(method, valueExpression, item.Value, valueInterval.Item1, valueInterval.Item2);
+                var boundedResourceKey = bounder.MaxStringLength(method, keyExpression, validatedResourceKey, keyLength);
 
                 // The currency limit is consulted only after the value and key pass. Otherwise
                 // invalid entries would use up slots in the currency set.
@@ -673,7 +671,7 @@ namespace LansaVan.Core.Internal.Modules.Analytics.Restriction
 
             // Tutorial steps can be excluded one by one. A step of -2 is the lowest value
             // accepted.
-            if (!ValidateEventExcluding(nameof(Tutorial), "tr", step)
+            if (!ValidateEventExcluding(nameof(Tutorial), EventsConstants.TUTORIAL, step)
                 || logic.IsTrackingAvailable && !ValidateSessionActivity(nameof(Tutorial)))
                 return;
 
@@ -796,7 +794,7 @@ namespace LansaVan.Core.Internal.Modules.Analytics.Restriction
             }
 
             if (!ValidateTracking(nameof(SocialNetworkConnect))
-            || !ValidateEventExcluding(nameof(SocialNetworkConnect), "sc", socialNetwork)
+            || !ValidateEventExcluding(nameof(SocialNetworkConnect), EventsConstants.SOCIAL_NETWORK_CONNECT, socialNetwork)
             || !ValidateSessionActivity(nameof(SocialNetworkConnect)))
             {
                 return;
@@ -828,7 +826,7 @@ namespace LansaVan.Core.Internal.Modules.Analytics.Restriction
             }
 
             if (!ValidateTracking(nameof(SocialNetworkPost))
-            || !ValidateEventExcluding(nameof(SocialNetworkPost), "sp", socialNetwork)
+            || !ValidateEventExcluding(nameof(SocialNetworkPost), EventsConstants.SOCIAL_NETWORK_POST, socialNetwork)
             || !ValidateSessionActivity(nameof(SocialNetworkPost)))
             {
                 return;
@@ -851,11 +849,11 @@ namespace LansaVan.Core.Internal.Modules.Analytics.Restriction
             {
                 // The raw value goes into the log message, before non-printing characters are
                 // removed.
-                var valueExpession = string.Format("The [{0}] value of the utm data dictionary by [{1}] key", item.Value, item.Key);
+                var valueExpression = string.Format("The [{0}] value of the utm data dictionary by [{1}] key", item.Value, item.Key);
                 var validatedValue = bounder.DeleteNonPrintCharacters(item.Value);
-                var value = validator.NotNullOrEmpty(nameof(Referrer), valueExpession, validatedValue);
-                validatedValue = bounder.MaxStringLength(nameof(Referrer), valueExpession, validatedValue, 255);
-                if (value)
+                var isValueNotEmpty = validator.NotNullOrEmpty(nameof(Referrer), valueExpression, validatedValue);
+                validatedValue = bounder.MaxStringLength(nameof(Referrer), valueExpression, validatedValue, 255);
+                if (isValueNotEmpty)
                 {
                     validatedData[item.Key] = validatedValue;
                 }

@@ -122,9 +122,9 @@ namespace LansaVan.Core.Internal.Modules.UserCard.Logic
         /// </summary>
         private void SendOvercountParams()
         {
-            var maxEventsCount = this.projectService.GetUserCardKeyCount();
+            var userCardKeyCount = this.projectService.GetUserCardKeyCount();
 
-            if (peopleService.GetCustomParamsCount() > maxEventsCount)
+            if (peopleService.GetCustomParamsCount() > userCardKeyCount)
             {
                 this.peopleService.SendPeopleCard();
                 this.peopleService.ClearCustomParams();
@@ -184,7 +184,7 @@ namespace LansaVan.Core.Internal.Modules.UserCard.Logic
                 peopleService.SetNull(item);
             }
 
-            Log.Info(this, InfoLogs.UserCardPropertiesWereUnset(keys.ToArray()));
+            Log.Info(this, InfoLogs.UserCardPropertiesWereUnset(keys));
             return Task.CompletedTask;
         }
 

@@ -45,7 +45,7 @@ namespace LansaVan.Core.Internal.Modules.UserCard.Queue
         {
             await this.mainTaskQueue.EnqueueWithCallback(async () =>
                    {
-                       await ((IUserCardModule)this.restriction).Set(key, value).ConfigureAwait(false);
+                       await this.restriction.Set(key, value).ConfigureAwait(false);
 
                    }, TaskPriority.Normal).ConfigureAwait(false);
         }
@@ -54,7 +54,7 @@ namespace LansaVan.Core.Internal.Modules.UserCard.Queue
         {
             await this.mainTaskQueue.EnqueueWithCallback(async () =>
                    {
-                       await ((IUserCardModule)this.restriction).Set(key, value).ConfigureAwait(false);
+                       await this.restriction.Set(key, value).ConfigureAwait(false);
 
                    }, TaskPriority.Normal).ConfigureAwait(false);
         }
@@ -63,7 +63,7 @@ namespace LansaVan.Core.Internal.Modules.UserCard.Queue
         {
             await this.mainTaskQueue.EnqueueWithCallback(async () =>
                    {
-                       await ((IUserCardModule)this.restriction).Set(key, value).ConfigureAwait(false);
+                       await this.restriction.Set(key, value).ConfigureAwait(false);
 
                    }, TaskPriority.Normal).ConfigureAwait(false);
         }
@@ -72,7 +72,7 @@ namespace LansaVan.Core.Internal.Modules.UserCard.Queue
         {
             await this.mainTaskQueue.EnqueueWithCallback(async () =>
                    {
-                       await ((IUserCardModule)this.restriction).Set(key, value).ConfigureAwait(false);
+                       await this.restriction.Set(key, value).ConfigureAwait(false);
 
                    }, TaskPriority.Normal).ConfigureAwait(false);
         }
@@ -85,7 +85,7 @@ namespace LansaVan.Core.Internal.Modules.UserCard.Queue
         {
             await this.mainTaskQueue.EnqueueWithCallback(async () =>
                    {
-                       await ((IUserCardModule)this.restriction).Unset(keys).ConfigureAwait(false);
+                       await this.restriction.Unset(keys).ConfigureAwait(false);
 
                    }, TaskPriority.Normal).ConfigureAwait(false);
         }
@@ -94,7 +94,7 @@ namespace LansaVan.Core.Internal.Modules.UserCard.Queue
         {
             await this.mainTaskQueue.EnqueueWithCallback(async () =>
                    {
-                       await ((IUserCardModule)this.restriction).Increment(key, value).ConfigureAwait(false);
+                       await this.restriction.Increment(key, value).ConfigureAwait(false);
 
                    }, TaskPriority.Normal).ConfigureAwait(false);
         }
@@ -103,7 +103,7 @@ namespace LansaVan.Core.Internal.Modules.UserCard.Queue
         {
             await this.mainTaskQueue.EnqueueWithCallback(async () =>
                    {
-                       await ((IUserCardModule)this.restriction).Increment(key, value).ConfigureAwait(false);
+                       await this.restriction.Increment(key, value).ConfigureAwait(false);
 
                    }, TaskPriority.Normal).ConfigureAwait(false);
         }

@@ -2,6 +2,7 @@ using System.Linq;
 using LansaVan.Core.External.Resources;
 using LansaVan.Core.External.Tools;
 using LansaVan.Core.Internal.Backends.Responses.Config;
+using LansaVan.Core.Internal.Domain;
 using LansaVan.Core.Internal.Logs;
 using LansaVan.Core.Internal.Modules.UserCard.Logic;
 using LansaVan.Core.External.Modules.UserCard;
@@ -54,7 +55,7 @@ namespace LansaVan.Core.Internal.Modules.UserCard.Restriction
             
             resultOfValidation = this.validator.NotNullOrEmpty(nameof(Get), "The key argument", key) && resultOfValidation;
 
-            if (resultOfValidation == false)
+            if (!resultOfValidation)
             {
                 NotifyThatMethodExecutionWasCanceled(nameof(Get));
                 return null;
@@ -86,7 +87,7 @@ namespace LansaVan.Core.Internal.Modules.UserCard.Restriction
 
             resultOfValidation = this.validator.NotNullOrEmpty(nameof(Set), "The key argument", key) && resultOfValidation;
 
-            if (resultOfValidation == false)
+            if (!resultOfValidation)
             {
                 NotifyThatMethodExecutionWasCanceled(nameof(Set));
                 return;
@@ -97,8 +98,7 @@ namespace LansaVan.Core.Internal.Modules.UserCard.Restriction
             if (!ValidatePeopleEventExcluding(nameof(Set), key))
                 return;
 
-            // The cast picks the IUserCardModule overload for this value type on the logic layer.
-            await ((IUserCardModule)this.logic).Set(key, value).ConfigureAwait(false);
+            await this.logic.Set(key, value).ConfigureAwait(false);
         }
 
         public async Task Set(string key, long value)
@@ -116,7 +116,7 @@ namespace LansaVan.Core.Internal.Modules.UserCard.Restriction
 
             resultOfValidation = ValidateValueTypeIfRestrictedKey(nameof(Set), key, value) && resultOfValidation;
 
-            if (resultOfValidation == false)
+            if (!resultOfValidation)
             {
                 NotifyThatMethodExecutionWasCanceled(nameof(Set));
                 return;
@@ -125,7 +125,7 @@ namespace LansaVan.Core.Internal.Modules.UserCard.Restriction
             if (!ValidatePeopleEventExcluding(nameof(Set), key))
                 return;
 
-            await ((IUserCardModule)this.logic).Set(key, value).ConfigureAwait(false);
+            await this.logic.Set(key, value).ConfigureAwait(false);
         }
 
         public async Task Set(string key, double value)
@@ -144,7 +144,7 @@ namespace LansaVan.Core.Internal.Modules.UserCard.Restriction
 
             resultOfValidation = ValidateValueTypeIfRestrictedKey(nameof(Set), key, value) && resultOfValidation;
 
-            if (resultOfValidation == false)
+            if (!resultOfValidation)
             {
                 NotifyThatMethodExecutionWasCanceled(nameof(Set));
                 return;
@@ -153,7 +153,7 @@ namespace LansaVan.Core.Internal.Modules.UserCard.Restriction
             if (!ValidatePeopleEventExcluding(nameof(Set), key))
                 return;
 
-            await ((IUserCardModule)this.logic).Set(key, value).ConfigureAwait(false);
+            await this.logic.Set(key, value).ConfigureAwait(false);
         }
 
         public async Task Set(string key, string value)
@@ -175,7 +175,7 @@ namespace LansaVan.Core.Internal.Modules.UserCard.Restriction
 
             resultOfValidation = ValidateValueTypeIfRestrictedKey(nameof(Set), key, value) && resultOfValidation;
 
-            if (resultOfValidation == false)
+            if (!resultOfValidation)
             {
                 NotifyThatMethodExecutionWasCanceled(nameof(Set));
                 return;
@@ -184,7 +184,7 @@ namespace LansaVan.Core.Internal.Modules.UserCard.Restriction
             if (!ValidatePeopleEventExcluding(nameof(Set), key))
                 return;
 
-            await ((IUserCardModule)this.logic).Set(key, value).ConfigureAwait(false);
+            await this.logic.Set(key, value).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -197,7 +197,7 @@ namespace LansaVan.Core.Internal.Modules.UserCard.Restriction
             var resultOfValidation = ValidateInitialization(nameof(Unset));
             resultOfValidation = this.validator.NotNull(nameof(Unset), "The keys array argument", keys) && resultOfValidation;
 
-            if (resultOfValidation == false)
+            if (!resultOfValidation)
             {
                 NotifyThatMethodExecutionWasCanceled(nameof(Unset));
                 return;
@@ -220,13 +220,13 @@ namespace LansaVan.Core.Internal.Modules.UserCard.Restriction
 
             resultOfValidation = this.validator.NotEmpty(nameof(Unset), "The keys array argument", boundedKeys) && resultOfValidation;
 
-            if (resultOfValidation == false)
+            if (!resultOfValidation)
             {
                 NotifyThatMethodExecutionWasCanceled(nameof(Unset));
                 return;
             }
 
-            await ((IUserCardModule)this.logic).Unset(boundedKeys.ToArray()).ConfigureAwait(false);
+            await this.logic.Unset(boundedKeys.ToArray()).ConfigureAwait(false);
         }
 
         public async Task Increment(string key, long value)
@@ -245,7 +245,7 @@ namespace LansaVan.Core.Internal.Modules.UserCard.Restriction
             // Reserved keys can never be incremented, whatever the value type.
             resultOfValidation = IsAllowedKeyToIncrement(nameof(Increment), key) && resultOfValidation;
 
-            if (resultOfValidation == false)
+            if (!resultOfValidation)
             {
                 NotifyThatMethodExecutionWasCanceled(nameof(Increment));
                 return;
@@ -260,7 +260,7 @@ namespace LansaVan.Core.Internal.Modules.UserCard.Restriction
             if (!ValidatePeopleEventExcluding(nameof(Increment), key))
                 return;
 
-            await ((IUserCardModule)this.logic).Increment(boundedKey, value).ConfigureAwait(false);
+            await this.logic.Increment(boundedKey, value).ConfigureAwait(false);
         }
 
         public async Task Increment(string key, double value)
@@ -276,7 +276,7 @@ namespace LansaVan.Core.Internal.Modules.UserCard.Restriction
             resultOfValidation = ValidateValueTypeIfRestrictedKey(nameof(Increment), key, value) && resultOfValidation;
             resultOfValidation = IsAllowedKeyToIncrement(nameof(Increment), key) && resultOfValidation;
 
-            if (resultOfValidation == false)
+            if (!resultOfValidation)
             {
                 NotifyThatMethodExecutionWasCanceled(nameof(Increment));
                 return;
@@ -289,7 +289,7 @@ namespace LansaVan.Core.Internal.Modules.UserCard.Restriction
             if (!ValidatePeopleEventExcluding(nameof(Increment), key))
                 return;
 
-            await ((IUserCardModule)this.logic).Increment(boundedKey, value).ConfigureAwait(false);
+            await this.logic.Increment(boundedKey, value).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -301,7 +301,7 @@ namespace LansaVan.Core.Internal.Modules.UserCard.Restriction
             // validation
             var resultOfValidation = ValidateInitialization(nameof(ClearUser));
 
-            if (resultOfValidation == false)
+            if (!resultOfValidation)
             {
                 NotifyThatMethodExecutionWasCanceled(nameof(ClearUser));
                 return;
@@ -353,19 +353,19 @@ namespace LansaVan.Core.Internal.Modules.UserCard.Restriction
                 return false;
             }
 
-            if (!exclude.Events.ContainsKey("pl"))
+            if (!exclude.Events.ContainsKey(EventsConstants.PEOPLE_EVENT))
                 return true;
 
-            if (exclude.Events["pl"].Count == 0)
+            if (exclude.Events[EventsConstants.PEOPLE_EVENT].Count == 0)
             {
-                Log.Info(this, ValidationLogs.EventWithCodeIsExcluded("pl"));
+                Log.Info(this, ValidationLogs.EventWithCodeIsExcluded(EventsConstants.PEOPLE_EVENT));
                 return false;
             }
 
-            if (exclude.Events["pl"].OfType<string>()
+            if (exclude.Events[EventsConstants.PEOPLE_EVENT].OfType<string>()
                        .Any(x => x == key))
             {
-                Log.Info(this, ValidationLogs.EventWithCodeAndKeyIsExcluded("pl", key));
+                Log.Info(this, ValidationLogs.EventWithCodeAndKeyIsExcluded(EventsConstants.PEOPLE_EVENT, key));
                 return false;
             }
 
