@@ -1,3 +1,4 @@
+using LansaVan.Core.External;
 using LansaVan.Core.External.Tools.Inject;
 using LansaVan.Core.External.Tools.Inject.Syntax;
 using LansaVan.Core.External.Tools.Queue;
@@ -38,9 +39,7 @@ namespace LansaVan.Core.Internal.Services
                 var stateManager = kernel.Get<IStateManager>();
                 var platform = kernel.Get<IPlatform>();
                 var projectRepository = kernel.Get<IRepository<ProjectEntry>>();
-                // The queue is looked up by the string key "MAIN_QUEUE_INJECT_KEY"; a misspelled
-                // key only fails when this factory first runs, not at startup.
-                var queue = kernel.Get<ITaskQueue>("MAIN_QUEUE_INJECT_KEY");
+                var queue = kernel.Get<ITaskQueue>(CoreInjectIdentifiers.MAIN_QUEUE_INJECT_KEY);
 
                 return new ApplicationService(stateManager, platform, projectRepository, queue);
             }).InSingletonScope();
@@ -52,11 +51,11 @@ namespace LansaVan.Core.Internal.Services
                 var projectRepository = kernel.Get<IRepository<ProjectEntry>>();
                 var userRepository = kernel.Get<IRepository<UserEntry>>();
                 var backend = kernel.Get<IBackend>();
-                var queue = kernel.Get<ITaskQueue>("MAIN_QUEUE_INJECT_KEY");
+                var queue = kernel.Get<ITaskQueue>(CoreInjectIdentifiers.MAIN_QUEUE_INJECT_KEY);
                 // Config fetching gets both the main queue and the network queue, keyed
                 // separately, so the two must be bound under distinct keys elsewhere in the
                 // kernel.
-                var networkQueue = kernel.Get<ITaskQueue>("NETWORK_QUEUE_INJECT_KEY");
+                var networkQueue = kernel.Get<ITaskQueue>(CoreInjectIdentifiers.NETWORK_QUEUE_INJECT_KEY);
                 var validator = kernel.Get<IValidator>();
 
                 return new ConfigsService(stateManager, abTestsManager, projectRepository, userRepository, backend, queue, networkQueue, validator);
@@ -66,12 +65,10 @@ namespace LansaVan.Core.Internal.Services
             {
                 var stateManager = kernel.Get<IStateManager>();
                 var userRepository = kernel.Get<IRepository<UserEntry>>();
-                // Local names say "revenue" but the types are currency-accrual entries; the names
-                // stand as they are, and only the generic type picks the repository.
-                var userRevenueInfoRepository = kernel.Get<IRepository<CurrencyAccrualInfoEntry>>();
-                var userRevenueRepository = kernel.Get<IRepository<CurrencyAccrualEntry>>();
+                var currencyAccrualInfoRepository = kernel.Get<IRepository<CurrencyAccrualInfoEntry>>();
+                var currencyAccrualRepository = kernel.Get<IRepository<CurrencyAccrualEntry>>();
             
-                return new CurrencyAccrualService(stateManager, userRepository, userRevenueInfoRepository, userRevenueRepository);
+                return new CurrencyAccrualService(stateManager, userRepository, currencyAccrualInfoRepository, currencyAccrualRepository);
             }).InSingletonScope();
 
             Bind<IDeviceService>().To(kernel =>
@@ -104,11 +101,11 @@ namespace LansaVan.Core.Internal.Services
                 var packageRepository = kernel.Get<IRepository<PackageEntry>>();
                 var backend = kernel.Get<IBackend>();
                 var platform = kernel.Get<IPlatform>();
-                var queue = kernel.Get<ITaskQueue>("MAIN_QUEUE_INJECT_KEY");
+                var queue = kernel.Get<ITaskQueue>(CoreInjectIdentifiers.MAIN_QUEUE_INJECT_KEY);
                 // ReportService needs the same pair of queues as ConfigsService; both services
                 // share one instance of each queue because the queues are resolved from the
                 // kernel, not created here.
-                var networkQueue = kernel.Get<ITaskQueue>("NETWORK_QUEUE_INJECT_KEY");
+                var networkQueue = kernel.Get<ITaskQueue>(CoreInjectIdentifiers.NETWORK_QUEUE_INJECT_KEY);
 
                 return new ReportService(stateManager, eventsController, userRepository, eventRepository, packageRepository, backend,
                     platform, queue, networkQueue);
@@ -148,7 +145,7 @@ namespace LansaVan.Core.Internal.Services
             Bind<ITimerService>().To(kernel =>
             {
                 var stateManager = kernel.Get<IStateManager>();
-                var queue = kernel.Get<ITaskQueue>("MAIN_QUEUE_INJECT_KEY");
+                var queue = kernel.Get<ITaskQueue>(CoreInjectIdentifiers.MAIN_QUEUE_INJECT_KEY);
 
                 return new TimerService(stateManager, queue);
             }).InSingletonScope();
@@ -165,8 +162,8 @@ namespace LansaVan.Core.Internal.Services
                 // Same currency-accrual repositories as CurrencyAccrualService uses, resolved
                 // again from the kernel, so both services see one shared repository per entry
                 // type.
-                var userRevenueInfoRepository = kernel.Get<IRepository<CurrencyAccrualInfoEntry>>();
-                var userRevenueRepository = kernel.Get<IRepository<CurrencyAccrualEntry>>();
+                var currencyAccrualInfoRepository = kernel.Get<IRepository<CurrencyAccrualInfoEntry>>();
+                var currencyAccrualRepository = kernel.Get<IRepository<CurrencyAccrualEntry>>();
                 var eventRepository = kernel.Get<IRepository<EventEntry>>();
                 var packageRepository = kernel.Get<IRepository<PackageEntry>>();
                 var abTestsExperimentStateRepository = kernel.Get<IRepository<ABTestsExperimentStateEntity>>();
@@ -176,8 +173,8 @@ namespace LansaVan.Core.Internal.Services
                 // repositories come last in reverse. Several of these share the IRepository<T>
                 // shape only through their generic argument, so a reorder that still compiles
                 // would need the UserService constructor signature checked by hand.
-                return new UserService(stateManager, projectRepository, userRepository, tutorialStepRepository, userRevenueInfoRepository,
-                    userRevenueRepository, eventRepository,levelResourceRepository, packageRepository, userParametersRepository, userParametersInfoRepository,
+                return new UserService(stateManager, projectRepository, userRepository, tutorialStepRepository, currencyAccrualInfoRepository,
+                    currencyAccrualRepository, eventRepository,levelResourceRepository, packageRepository, userParametersRepository, userParametersInfoRepository,
                     abTestsExperimentStateRepository);
             }).InSingletonScope();
             

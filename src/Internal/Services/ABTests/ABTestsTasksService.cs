@@ -1,3 +1,4 @@
+using LansaVan.Core.Internal.Domain.Constants;
 using LansaVan.Core.Internal.Tools;
 
 namespace LansaVan.Core.Internal.Services.ABTests
@@ -6,10 +7,9 @@ namespace LansaVan.Core.Internal.Services.ABTests
     {
         public ABTestsTasksService()
         {
-            // The config timer is built with 0 and the activation timer with 10, and both
-            // instances live as long as this service.
-            ConfigTask = new CustomTimerTask(0);
-            ActivationTask = new CustomTimerTask(10);
+            // Both timers start from the shipped waiting defaults and live as long as this service.
+            ConfigTask = new CustomTimerTask(SDKConstants.ABConfigWaiting);
+            ActivationTask = new CustomTimerTask(SDKConstants.ABGroupWaiting);
         }
 
         public ICustomTimerTask ConfigTask { get; }

@@ -9,7 +9,7 @@ namespace LansaVan.Core.Internal.Services.ABTests
         /// Caching keeps the marker in memory; ActivateExperimentMarker is the separate step that
         /// applies it.
         /// </summary>
-        void CacheExperimentMarker(ABTestsExperimentMarkerEntity involvedExperiments);
+        void CacheExperimentMarker(ABTestsExperimentMarkerEntity experimentMarker);
 
         ABTestsExperimentMarkerEntity GetCacheExperimentMarker();
 

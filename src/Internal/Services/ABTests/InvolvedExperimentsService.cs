@@ -50,9 +50,9 @@ namespace LansaVan.Core.Internal.Services.ABTests
             abTestsExperimentStateRepository.Update(experimentState);
         }
 
-        public void CacheExperimentMarker(ABTestsExperimentMarkerEntity involvedExperiments)
+        public void CacheExperimentMarker(ABTestsExperimentMarkerEntity experimentMarker)
         {
-            experimentMarker = involvedExperiments;
+            this.experimentMarker = experimentMarker;
         }
 
         public void ClearExperimentMarker()
@@ -137,8 +137,7 @@ namespace LansaVan.Core.Internal.Services.ABTests
             var user = stateManager.GetActiveUser();
             // If several states of the user carry an involvement, the first one returned by the
             // repository wins.
-            var state = GetExperimentStates(user).FirstOrDefault(x => x.Involvement != null);
-            return state;
+            return GetExperimentStates(user).FirstOrDefault(x => x.Involvement != null);
         }
 
         private ABTestsExperimentStateEntity[] GetExperimentStates(UserEntry user)

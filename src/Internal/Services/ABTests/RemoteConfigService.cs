@@ -239,16 +239,16 @@ namespace LansaVan.Core.Internal.Services.ABTests
 			abTestsExperimentStateRepository.Add(experimentState);
 		}
 
-		private long? UpdateExperiment(ABTestsExperimentEntity localEexperiment,
+		private long? UpdateExperiment(ABTestsExperimentEntity localExperiment,
 			ABTestsExperimentJson remoteExperiment)
 		{
 			// A testing flag on either side forces a full rewrite and a reset of the user's state,
 			// even when both dates match.
-			bool isTesting = localEexperiment.IsTesting || remoteExperiment.IsTesting;
+			bool isTesting = localExperiment.IsTesting || remoteExperiment.IsTesting;
 
 			// no changes for this experiment
-			if (localEexperiment.CompletionDate == remoteExperiment.CompletionDate &&
-			    localEexperiment.UpdateDate == remoteExperiment.UpdateDate && !isTesting)
+			if (localExperiment.CompletionDate == remoteExperiment.CompletionDate &&
+			    localExperiment.UpdateDate == remoteExperiment.UpdateDate && !isTesting)
 			{
 				// Returning null tells the caller to leave the user's state alone.
 				return null;
@@ -259,16 +259,16 @@ namespace LansaVan.Core.Internal.Services.ABTests
 			// The user's state is re-enabled only when the update date changed or the experiment
 			// is testing. A change in completion date alone rewrites the record but leaves a
 			// refused state refused.
-			if (localEexperiment.UpdateDate != remoteExperiment.UpdateDate || isTesting)
-				updateByExperimentId = localEexperiment.ExperimentId;
+			if (localExperiment.UpdateDate != remoteExperiment.UpdateDate || isTesting)
+				updateByExperimentId = localExperiment.ExperimentId;
 
-			localEexperiment.CompletionDate = remoteExperiment.CompletionDate;
-			localEexperiment.UpdateDate = remoteExperiment.UpdateDate;
-			localEexperiment.Conditions = remoteExperiment.Conditions.Select(x => x.ToEntity()).ToList();
-			localEexperiment.Parameters = remoteExperiment.Parameters.Select(x => x.ToEntity()).ToList();
-			localEexperiment.IsTesting = remoteExperiment.IsTesting;
+			localExperiment.CompletionDate = remoteExperiment.CompletionDate;
+			localExperiment.UpdateDate = remoteExperiment.UpdateDate;
+			localExperiment.Conditions = remoteExperiment.Conditions.Select(x => x.ToEntity()).ToList();
+			localExperiment.Parameters = remoteExperiment.Parameters.Select(x => x.ToEntity()).ToList();
+			localExperiment.IsTesting = remoteExperiment.IsTesting;
 
-			abTestsExperimentRepository.Update(localEexperiment);
+			abTestsExperimentRepository.Update(localExperiment);
 
 			return updateByExperimentId;
 		}

@@ -211,7 +211,7 @@ namespace LansaVan.Core.Internal.Services.ABTests
 
             foreach (var condition in experiment.Conditions)
             {
-                if (condition.IsChecked == false)
+                if (!condition.IsChecked)
                 {
                     var compareValue = SearchCompareValue(condition, experiment, eventJson, eventCode);
                     if (compareValue == null)
@@ -424,7 +424,7 @@ namespace LansaVan.Core.Internal.Services.ABTests
         /// </summary>
         private int Compare(object leftValue, object rightValue)
         {
-            var converted = TryCovertValueToTargetType(leftValue, rightValue);
+            var converted = TryConvertValueToTargetType(leftValue, rightValue);
             var comparableLeft = leftValue as IComparable;
             var comparableRight = converted as IComparable;
             if (comparableLeft == null)
@@ -443,7 +443,7 @@ namespace LansaVan.Core.Internal.Services.ABTests
 
             foreach (var item in enumerable)
             {
-                var converted = TryCovertValueToTargetType(value, item);
+                var converted = TryConvertValueToTargetType(value, item);
                 // Each array item is converted to the actual value's type, so "3" in the rule
                 // array matches an actual int 3. Items that can't be converted are skipped.
                 if (converted != null && value.Equals(converted))
@@ -455,7 +455,7 @@ namespace LansaVan.Core.Internal.Services.ABTests
             return false;
         }
 
-        private object TryCovertValueToTargetType(object target, object value)
+        private object TryConvertValueToTargetType(object target, object value)
         {
             // Conversion needs both sides to be non-null and IConvertible. Any other case, or a
             // failed conversion, yields null.

@@ -56,7 +56,7 @@ namespace LansaVan.Core.Internal.Services.ABTests
             // failure.
             if (DefaultParams.IsNullOrEmpty())
             {
-                LansaVan.Core.Internal.Logs.Log.Error((object) this, ErrorLogs.ABTestsDefaultParametersIsEmpty());
+                Log.Error(this, ErrorLogs.ABTestsDefaultParametersIsEmpty());
                 return false;
             }
 
@@ -87,7 +87,7 @@ namespace LansaVan.Core.Internal.Services.ABTests
                         continue;
                     }
                     
-                    LansaVan.Core.Internal.Logs.Log.Error((object)this, ErrorLogs.ABTestsRemoteValueCastError(parameter.Key));
+                    Log.Error(this, ErrorLogs.ABTestsRemoteValueCastError(parameter.Key));
                     // One bad cast marks the call as failed, but the values that did convert are
                     // still stored.
                     success = false;
