@@ -5,7 +5,7 @@ using LansaVan.Core.External.Tools.Queue;
 using LansaVan.Core.Internal.Managers;
 using LansaVan.Core.Internal.Storages;
 using LansaVan.Core.Internal.Storages.Entries;
-using T = System.Threading.Tasks;
+using System.Threading.Tasks;
 using LansaVan.Core.Internal.Platforms;
 
 namespace LansaVan.Core.Internal.Services.Implementations
@@ -16,9 +16,9 @@ namespace LansaVan.Core.Internal.Services.Implementations
     /// </summary>
     internal sealed class ApplicationService : IApplicationService, IReleasable
     {
-        public event Func<T.Task> OnApplicationActivate;
+        public event Func<Task> OnApplicationActivate;
 
-        public event Func<T.Task> OnApplicationDeactivate;
+        public event Func<Task> OnApplicationDeactivate;
 
         private readonly IStateManager stateManager;
         private readonly IPlatform platform;
@@ -147,7 +147,7 @@ namespace LansaVan.Core.Internal.Services.Implementations
         {
             this.mainTaskQueue.EnqueueWithoutCallback(async () =>
             {
-                foreach (Func<T.Task> handler in OnApplicationActivate?.GetInvocationList() ?? Array.Empty<Delegate>())
+                foreach (Func<Task> handler in OnApplicationActivate?.GetInvocationList() ?? Array.Empty<Delegate>())
                 {
                     await handler().ConfigureAwait(false);
                 }
@@ -158,7 +158,7 @@ namespace LansaVan.Core.Internal.Services.Implementations
         {
             this.mainTaskQueue.EnqueueWithoutCallback(async () =>
             {
-                foreach (Func<T.Task> handler in OnApplicationDeactivate?.GetInvocationList() ?? Array.Empty<Delegate>())
+                foreach (Func<Task> handler in OnApplicationDeactivate?.GetInvocationList() ?? Array.Empty<Delegate>())
                 {
                     await handler().ConfigureAwait(false);
                 }

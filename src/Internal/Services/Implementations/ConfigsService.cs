@@ -437,7 +437,7 @@ namespace LansaVan.Core.Internal.Services.Implementations
                         return;
                     }
 
-                    if (response is SuccessResponse<ABTestsRemoteConfigJson> suc)
+                    if (response is SuccessResponse<ABTestsRemoteConfigJson> successResponse)
                     {
                         var user = stateManager.GetActiveUser();
                         // This is a reference comparison with the user captured before the
@@ -452,7 +452,7 @@ namespace LansaVan.Core.Internal.Services.Implementations
 
                         if (OnConfigUpdate != null)
                         {
-                            await OnConfigUpdate(suc.Json).ConfigureAwait(false);
+                            await OnConfigUpdate(successResponse.Json).ConfigureAwait(false);
                         }
                     }
                     else

@@ -10,7 +10,7 @@ namespace LansaVan.Core.Internal.Services.Implementations
     {
         bool IsUserCounting { get; set; }
 
-        bool IsRefererSent { get; set; }
+        bool IsReferrerSent { get; set; }
 
         long CountForRequest { get; }
 

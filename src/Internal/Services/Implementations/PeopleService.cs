@@ -18,9 +18,7 @@ namespace LansaVan.Core.Internal.Services.Implementations
         /// through the getters. They are only left out of the dictionaries from GetEntireParameters
         /// and GetUpdatedParameters, so they never go out with the card.
         /// </summary>
-        private static string[] RemovedKeys = new string[] { CHEATER_KEY, TESTER_KEY };
-        private const string CHEATER_KEY = "cheater";
-        private const string TESTER_KEY = "tester";
+        private static string[] RemovedKeys = new string[] { UserCardKeys.CHEATER, UserCardKeys.TESTER };
 
         /// <summary>
         /// Invoke returns only the Task of the last subscriber, and every call site here discards

@@ -9,7 +9,7 @@ using LansaVan.Core.Internal.Storages;
 using LansaVan.Core.Internal.Storages.Entries;
 using LansaVan.Core.Internal.Tools;
 using Newtonsoft.Json.Linq;
-using LansaVanResources = LansaVan.Core.External.Resources;
+using LansaVan.Core.External.Resources;
 using System.Linq;
 
 namespace LansaVan.Core.Internal.Services.Implementations
@@ -70,7 +70,7 @@ namespace LansaVan.Core.Internal.Services.Implementations
                 {
                     return;
                 }
-                Log.Info(this, LansaVanResources.DebugLogs.SdkVersionUpdated());
+                Log.Info(this, DebugLogs.SdkVersionUpdated());
                 MigrateExcludes(stateManager.GetActiveProject(), sdkVersions);
             }
         }
@@ -114,7 +114,7 @@ namespace LansaVan.Core.Internal.Services.Implementations
             }
         }
 
-        public bool IsRefererSent
+        public bool IsReferrerSent
         {
             get
             {
@@ -207,14 +207,14 @@ namespace LansaVan.Core.Internal.Services.Implementations
 
         public long GetNumberOfCurrencies()
         {
-            // A null setting means the project has no stored limit, and the default of 1000 is
-            // used. This is the same value InstantiateDefaultProject stores.
-            return stateManager.GetActiveProject().NumberOfCurrencies ?? 1000;
+            // A null setting means the project has no stored limit, and the default is used. This
+            // is the same value InstantiateDefaultProject stores.
+            return stateManager.GetActiveProject().NumberOfCurrencies ?? ConfigurationParameters.DEFAULT_NUMBER_OF_CURRENCIES;
         }
 
         public long GetUserCardKeyCount()
         {
-            return stateManager.GetActiveProject().UserCardKeysCount ?? 60;
+            return stateManager.GetActiveProject().UserCardKeysCount ?? ConfigurationParameters.DEFAULT_USER_CARD_KEY_COUNT;
         }
 
         public void UpdateValidator()
@@ -226,26 +226,26 @@ namespace LansaVan.Core.Internal.Services.Implementations
         }
 
         /// <summary>
-        /// The timeouts appear to be in milliseconds: 600000 is 10 minutes, 86400000 is 24 hours
-        /// and 300000 is 5 minutes. ServerTime 0 means no server time has been received yet.
+        /// The timeouts are in milliseconds. ServerTime 0 means no server time has been received
+        /// yet.
         /// </summary>
         private ProjectEntry InstantiateDefaultProject(string applicationKey)
         {
             return new ProjectEntry()
             {
                 ApplicationId = applicationKey,
-                TrackingAvailable = true,
-                CountForRequest = 10,
-                SessionTimeout = 600000,
-                LansaVanIdTimeout = 86400000,
-                AliveTimeout = 300000,
-                CurrencyAggregationTimeout = 360000,
-                NumberOfCurrencies = 1000,
-                UserCardKeysCount = 60,
-                EventParamsCount = 20,
-                TimeForRequest = 150000,
-                IsUserCounting = true,
-                ServerTime = 0
+                TrackingAvailable = ConfigurationParameters.DEFAULT_TRACKING_AVAILABLE,
+                CountForRequest = ConfigurationParameters.DEFAULT_COUNT_EVENTS_FOR_REQUEST,
+                SessionTimeout = ConfigurationParameters.DEFAULT_SESSION_TIMEOUT,
+                LansaVanIdTimeout = ConfigurationParameters.DEFAULT_LANSAVAN_ID_TIMEOUT,
+                AliveTimeout = ConfigurationParameters.DEFAULT_ALIVE_TIMEOUT,
+                CurrencyAggregationTimeout = ConfigurationParameters.DEFAULT_CURRENCY_AGGREGATION_TIMEOUT,
+                NumberOfCurrencies = ConfigurationParameters.DEFAULT_NUMBER_OF_CURRENCIES,
+                UserCardKeysCount = ConfigurationParameters.DEFAULT_USER_CARD_KEY_COUNT,
+                EventParamsCount = ConfigurationParameters.DEFAULT_CUSTOM_EVENT_PARAMETERS_MAX_COUNT,
+                TimeForRequest = ConfigurationParameters.DEFAULT_REQUEST_TIMEOUT,
+                IsUserCounting = ConfigurationParameters.DEFAULT_IS_USER_COUNTING,
+                ServerTime = ConfigurationParameters.DEFAULT_SERVER_TIME
             };
         }
 

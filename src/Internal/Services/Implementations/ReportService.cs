@@ -266,8 +266,8 @@ namespace LansaVan.Core.Internal.Services.Implementations
                         packageRepository.Remove(package);
                         if (OnReportSend != null)
                         {
-                            var aUser = stateManager.GetActiveUser();
-                            await OnReportSend(user.Id == aUser.Id);
+                            var currentUser = stateManager.GetActiveUser();
+                            await OnReportSend(user.Id == currentUser.Id);
                         }
                     }, TaskPriority.High);
                 }

@@ -5,6 +5,7 @@ using LansaVan.Core.External.Tools.Inject;
 using LansaVan.Core.External.Tools.Queue;
 using LansaVan.Core.Internal.Logs;
 using LansaVan.Core.Internal.Managers;
+using LansaVan.Core.Internal.Parameters;
 using System;
 using System.Threading.Tasks;
 using System.Timers;
@@ -143,9 +144,9 @@ namespace LansaVan.Core.Internal.Services.Implementations
             aliveTimer.Interval = activeProject.AliveTimeout;
             currencyAccrualTimer.Interval = activeProject.CurrencyAggregationTimeout;
             requestTimer.Interval = activeProject.TimeForRequest;
-            // Fixed at 30 000 ms (30 seconds), unlike the other three intervals, which come from
-            // the active project's settings.
-            activityTimer.Interval = 30000d;
+            // Fixed, unlike the other three intervals, which come from the active project's
+            // settings.
+            activityTimer.Interval = TimeParameters.ACTIVITY_UPDATE_INTERVAL;
         }
 
         public void ResetAliveTimer()

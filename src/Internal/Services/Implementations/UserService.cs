@@ -454,11 +454,11 @@ namespace LansaVan.Core.Internal.Services.Implementations
             // OnIdentifiersErased fires only if at least one user actually held a nonzero id;
             // resetting users that were already cleared raises nothing, though each is still
             // written back.
-            var result = false;
+            var hadBackendIds = false;
             foreach (var user in users)
             {
                 if (user.LansavanId != 0 || user.CrossPlatformLansavanId != 0)
-                    result = true;
+                    hadBackendIds = true;
 
                 user.LansavanId = 0;
                 user.CrossPlatformLansavanId = 0;
@@ -468,7 +468,7 @@ namespace LansaVan.Core.Internal.Services.Implementations
                 userRepository.Update(user);
             }
 
-            if (result)
+            if (hadBackendIds)
                 OnIdentifiersErased?.Invoke();
         }
 

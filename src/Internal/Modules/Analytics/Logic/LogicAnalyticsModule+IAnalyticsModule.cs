@@ -1108,7 +1108,7 @@ namespace LansaVan.Core.Internal.Modules.Analytics.Logic
 
             // The referrer is sent once per project; the flag is set only after the event is
             // queued.
-            if (projectService.IsRefererSent)
+            if (projectService.IsReferrerSent)
             {
                 Log.Info(this, InfoLogs.ReferrerHasBeenSent());
                 return Task.CompletedTask;
@@ -1141,7 +1141,7 @@ namespace LansaVan.Core.Internal.Modules.Analytics.Logic
 
             reportService.SendBufferedEvents();
 
-            projectService.IsRefererSent = true;
+            projectService.IsReferrerSent = true;
 
             return Task.CompletedTask;
         }
