@@ -31,7 +31,7 @@ namespace LansaVan.Core.Internal.Services.Implementations
 
         void ReceiveABBackendOffers();
 
-        event Func<ABTestsRemoteConfigJson, System.Threading.Tasks.Task> OnConfigUpdate;
+        event Func<ABTestsRemoteConfigJson, Task> OnConfigUpdate;
 
         /// <summary>
         /// Carries both the involved-experiments payload and the matching suitable experiments in

@@ -40,7 +40,7 @@ namespace LansaVan.Core.Internal.Services.Implementations
         /// <summary>
         /// Async because changing level raises OnLevelChanged, whose handlers return Task.
         /// </summary>
-        System.Threading.Tasks.Task SetUserLevel(int level);
+        Task SetUserLevel(int level);
 
         string ActiveUserId { get; }
 
