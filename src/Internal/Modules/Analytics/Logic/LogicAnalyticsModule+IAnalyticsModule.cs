@@ -9,6 +9,7 @@ using LansaVan.Core.Internal.Backends.Responses.Config;
 using LansaVan.Core.Internal.Domain.Entities;
 using LansaVan.Core.Internal.Domain.Entities.Events;
 using LansaVan.Core.Internal.Logs;
+using LansaVan.Core.Internal.Parameters;
 
 namespace LansaVan.Core.Internal.Modules.Analytics.Logic
 {
@@ -106,7 +107,7 @@ namespace LansaVan.Core.Internal.Modules.Analytics.Logic
         public bool IsSessionActive => activityService.IsActive;
 
         /// <inheritdoc cref="IAnalyticsModule.GetSdkVersion"/>
-        public string GetSdkVersion() => LansaVan.Core.Internal.Parameters.VersionParameters.SdkVersion;
+        public string GetSdkVersion() => VersionParameters.SdkVersion;
 
         /// <inheritdoc cref="IAnalyticsModule.GetDeviceId"/>
         public Task<string> GetDeviceId()

@@ -1,4 +1,5 @@
 using System;
+using LansaVan.Core.External.Modules.ABTests;
 using LansaVan.Core.External.Modules.Analytics;
 using LansaVan.Core.External.Tools;
 using LansaVan.Core.External.Tools.Inject;
@@ -28,7 +29,7 @@ namespace LansaVan.Core.Internal.Modules.Analytics.Logic
         private IStorage storage;
         private ISdkMigration sdkMigration;
 
-        private LansaVan.Core.External.Modules.ABTests.IABTestsModule abTestsModule;
+        private IABTestsModule abTestsModule;
 
         /// <summary>
         /// True once StartSdk has completed; it is never reset in this class.
@@ -58,7 +59,7 @@ namespace LansaVan.Core.Internal.Modules.Analytics.Logic
             IStateService stateService,
             IStorage storage,
             ISdkMigration sdkMigration,
-            LansaVan.Core.External.Modules.ABTests.IABTestsModule abTestsModule)
+            IABTestsModule abTestsModule)
         {
             // reportService is not null-checked, unlike the other dependencies.
             Ensure.ArgumentNotNull(activityService, nameof(activityService));
