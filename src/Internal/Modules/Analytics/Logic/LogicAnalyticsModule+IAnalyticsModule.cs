@@ -1337,7 +1337,7 @@ namespace LansaVan.Core.Internal.Modules.Analytics.Logic
 
         #endregion
 
-        #region Generated events
+        #region AntidotText
 
         private void TryGenerateCurrencyAccrualsEvent()
         {
